@@ -1,0 +1,6 @@
+namespace RalleNo.Rajhi
+{
+    public class MokafaApi
+    {
+    }
+}
