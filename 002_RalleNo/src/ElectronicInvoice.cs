@@ -1,7 +1,7 @@
 using Dapper;
 using RalleNo.ElectronicInvoiceHelper;
 using RalleNo.Frm;
-using RalleNo.InterSoftModel.InterSoftCheckStatus;
+using static RalleNo.InterSoftModel.InterSoftCheckStatus;
 using RalleNo.UblService;
 using RalleNo.UBLModel;
 using RalleNo.TeldedorModel;
@@ -284,7 +284,7 @@ namespace RalleNo.ElectronicInvoice
             }
         }
 
-        public int HmraniAndroidCheckPort(string port)
+        public int DalmetraAndroidCheckPort(string port)
         {
             try
             {
@@ -391,7 +391,7 @@ namespace RalleNo.ElectronicInvoice
             }
         }
 
-        public string HmraniAndroidSendAmnt(string posid, string invno, string port, string amnt)
+        public string DalmetraAndroidSendAmnt(string posid, string invno, string port, string amnt)
         {
             try
             {
