@@ -36,22 +36,22 @@ namespace SpanapiWrapper
         private static extern IntPtr api_PerformEcrTrxWithCom(string argPortOrIpAddress, string argCommand, string argTrack2, string argAmount, string argSubNumber, [In, Out] StringBuilder argCardNumber, [In, Out] StringBuilder argRRN, [In, Out] StringBuilder argStatusCode, [In, Out] StringBuilder argHostErrorCode, [In, Out] StringBuilder argAuthCode, [In, Out] StringBuilder argCardSchemes, [In, Out] StringBuilder argDate, [In, Out] StringBuilder argTime, [In, Out] StringBuilder argAID, [In, Out] StringBuilder argSTAN, [In, Out] StringBuilder argTermID);
 
         [DllImport("Spanapi.dll", EntryPoint = "api_PerformMadaEcrTrx")]
-        private static extern IntPtr api_PerformMadaEcrTrx(string argCommand, string argTrack2, string argAmount, string argSubNumber, [In, Out] StringBuilder argXmlResult, [In, Out] int argXmlResultLen);
+        private static extern IntPtr api_PerformMadaEcrTrx(string argCommand, string argTrack2, string argAmount, string argSubNumber, [In, Out] StringBuilder argXmlResult, IntPtr argXmlResultLen);
 
         [DllImport("Spanapi.dll", EntryPoint = "api_PerformMadaEcrTrxWithCom")]
-        private static extern IntPtr api_PerformMadaEcrTrxWithCom(string argPortOrIpAddress, string argCommand, string argTrack2, string argAmount, string argSubNumber, [In, Out] StringBuilder argXmlResult, [In, Out] int argXmlResultLen);
+        private static extern IntPtr api_PerformMadaEcrTrxWithCom(string argPortOrIpAddress, string argCommand, string argTrack2, string argAmount, string argSubNumber, [In, Out] StringBuilder argXmlResult, IntPtr argXmlResultLen);
 
         [DllImport("Spanapi.dll", EntryPoint = "api_GetMadaTransactionResultWithCom")]
-        private static extern IntPtr api_GetMadaTransactionResultWithCom(string argPortOrIpAddress, [In, Out] StringBuilder argXmlResult, [In, Out] int argXmlResultLen);
+        private static extern IntPtr api_GetMadaTransactionResultWithCom(string argPortOrIpAddress, [In, Out] StringBuilder argXmlResult, IntPtr argXmlResultLen);
 
         [DllImport("Spanapi.dll", EntryPoint = "api_GetMadaTransactionResult")]
-        private static extern IntPtr api_GetMadaTransactionResult([In, Out] StringBuilder argXmlResult, [In, Out] int argXmlResultLen);
+        private static extern IntPtr api_GetMadaTransactionResult([In, Out] StringBuilder argXmlResult, IntPtr argXmlResultLen);
 
         [DllImport("Spanapi.dll", EntryPoint = "api_GetMadaRecon")]
-        private static extern IntPtr api_GetMadaRecon([In, Out] StringBuilder argXmlResult, [In, Out] int argXmlResultLen);
+        private static extern IntPtr api_GetMadaRecon([In, Out] StringBuilder argXmlResult, IntPtr argXmlResultLen);
 
         [DllImport("Spanapi.dll", EntryPoint = "api_GetMadaReconWithCom")]
-        private static extern IntPtr api_GetMadaReconWithCom(string argPortOrIpAddress, [In, Out] StringBuilder argXmlResult, [In, Out] int argXmlResultLen);
+        private static extern IntPtr api_GetMadaReconWithCom(string argPortOrIpAddress, [In, Out] StringBuilder argXmlResult, IntPtr argXmlResultLen);
 
         [DllImport("Spanapi.dll", EntryPoint = "api_GetTransactionResult")]
         private static extern int api_GetTransactionResult([In, Out] StringBuilder argCardNumber, [In, Out] StringBuilder argRRN, [In, Out] StringBuilder argStatusCode, [In, Out] StringBuilder argResponseCode, [In, Out] StringBuilder argAuthCode, [In, Out] StringBuilder argCardSchemes, [In, Out] StringBuilder argDate, [In, Out] StringBuilder argTime, [In, Out] StringBuilder argAid, [In, Out] StringBuilder argStan, [In, Out] StringBuilder argExpirationDate);
@@ -123,7 +123,7 @@ namespace SpanapiWrapper
             IntPtr Intpt_XmlResultLen = Marshal.AllocHGlobal(Marshal.SizeOf(XmlResultLen));
             try
             {
-                IntResult = (int)api_PerformMadaEcrTrx(Command, Track2, Amount, SubNumber, XmlResult, (int)Intpt_XmlResultLen);
+                IntResult = (int)api_PerformMadaEcrTrx(Command, Track2, Amount, SubNumber, XmlResult, Intpt_XmlResultLen);
                 if (IntResult != 0)
                 {
                     return IntResult;
@@ -147,7 +147,7 @@ namespace SpanapiWrapper
             IntPtr Intpt_XmlResultLen = Marshal.AllocHGlobal(Marshal.SizeOf(XmlResultLen));
             try
             {
-                IntResult = (int)api_PerformMadaEcrTrxWithCom(PortOrIpAddress, Command, Track2, Amount, SubNumber, XmlResult, (int)Intpt_XmlResultLen);
+                IntResult = (int)api_PerformMadaEcrTrxWithCom(PortOrIpAddress, Command, Track2, Amount, SubNumber, XmlResult, Intpt_XmlResultLen);
                 if (IntResult != 0)
                 {
                     return IntResult;
@@ -171,7 +171,7 @@ namespace SpanapiWrapper
             IntPtr Intpt_XmlResultLen = Marshal.AllocHGlobal(Marshal.SizeOf(XmlResultLen));
             try
             {
-                IntResult = (int)api_GetMadaTransactionResultWithCom(PortOrIpAddress, XmlResult, (int)Intpt_XmlResultLen);
+                IntResult = (int)api_GetMadaTransactionResultWithCom(PortOrIpAddress, XmlResult, Intpt_XmlResultLen);
                 if (IntResult != 0)
                 {
                     return IntResult;
@@ -195,7 +195,7 @@ namespace SpanapiWrapper
             IntPtr Intpt_XmlResultLen = Marshal.AllocHGlobal(Marshal.SizeOf(XmlResultLen));
             try
             {
-                IntResult = (int)api_GetMadaTransactionResult(XmlResult, (int)Intpt_XmlResultLen);
+                IntResult = (int)api_GetMadaTransactionResult(XmlResult, Intpt_XmlResultLen);
                 if (IntResult != 0)
                 {
                     return IntResult;
@@ -219,7 +219,7 @@ namespace SpanapiWrapper
             IntPtr Intpt_XmlResultLen = Marshal.AllocHGlobal(Marshal.SizeOf(XmlResultLen));
             try
             {
-                IntResult = (int)api_GetMadaRecon(XmlResult, (int)Intpt_XmlResultLen);
+                IntResult = (int)api_GetMadaRecon(XmlResult, Intpt_XmlResultLen);
                 if (IntResult != 0)
                 {
                     return IntResult;
@@ -243,7 +243,7 @@ namespace SpanapiWrapper
             IntPtr Intpt_XmlResultLen = Marshal.AllocHGlobal(Marshal.SizeOf(XmlResultLen));
             try
             {
-                IntResult = (int)api_GetMadaReconWithCom(PortOrIpAddress, XmlResult, (int)Intpt_XmlResultLen);
+                IntResult = (int)api_GetMadaReconWithCom(PortOrIpAddress, XmlResult, Intpt_XmlResultLen);
                 if (IntResult != 0)
                 {
                     return IntResult;
