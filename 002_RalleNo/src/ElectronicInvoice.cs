@@ -7,6 +7,7 @@ using RalleNo.UBLModel;
 using RalleNo.TeldedorModel;
 using RalleNo.SmsModel;
 using RalleNo.ZatcaApiModel;
+using RalleNo.Rajhi;
 using Teldedor.Model;
 using Newtonsoft.Json;
 using RestSharp;
@@ -575,13 +576,13 @@ namespace RalleNo.ElectronicInvoice
 
                         if (isProduction)
                         {
-                            urlSimulation = "https://gw-fatoora.zatca.gov.sa/e-invoicing/core/invoices/clearance/single";
+                            urlSimulation = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/core/invoices/clearance/single");
 
                         }
                         else
                         {
 
-                            urlSimulation = "https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/invoices/clearance/single";
+                            urlSimulation = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/invoices/clearance/single");
 
 
                         }
@@ -1125,23 +1126,26 @@ namespace RalleNo.ElectronicInvoice
 
         public string SaveCert(string path, string servername, string companyid)
         {
-            return "";
+            ElectronicHelper helper = new ElectronicHelper();
+            return helper.SaveToGlcalend(helper.GetConnectionString(servername, "sysdb"), companyid, "zatcacert", path);
         }
 
         public string GetCert(string servername, string companyid, string yrcode)
         {
-
-            return "";
+            ElectronicHelper helper = new ElectronicHelper();
+            return helper.Getcert(helper.GetConnectionString(servername, "sysdb"), companyid, yrcode);
         }
 
         public string SavePrivateKey(string path, string servername, string companyid)
         {
-            return "";
+            ElectronicHelper helper = new ElectronicHelper();
+            return helper.SaveToGlcalend(helper.GetConnectionString(servername, "sysdb"), companyid, "privatekey", path);
         }
 
         public string GetPrivateKey(string servername, string companyid, string yrcode)
         {
-            return "";
+            ElectronicHelper helper = new ElectronicHelper();
+            return helper.GetPrivateKey(helper.GetConnectionString(servername, "sysdb"), companyid, yrcode);
         }
 
         public string zatca_clearance(string servername, string companycode, string yrcode, string branch, string salecenter, string invtype, string pih, int invno)
@@ -1265,13 +1269,13 @@ namespace RalleNo.ElectronicInvoice
 
                 if (isProduction)
                 {
-                    url = "https://gw-fatoora.zatca.gov.sa/e-invoicing/core/invoices/reporting/single";
+                    url = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/core/invoices/reporting/single");
 
                 }
                 else
                 {
 
-                    url = "https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/invoices/reporting/single";
+                    url = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/invoices/reporting/single");
 
 
                 }
@@ -1441,13 +1445,13 @@ namespace RalleNo.ElectronicInvoice
 
                 if (isProduction)
                 {
-                    url = "https://gw-fatoora.zatca.gov.sa/e-invoicing/core/invoices/reporting/single";
+                    url = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/core/invoices/reporting/single");
 
                 }
                 else
                 {
 
-                    url = "https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/invoices/reporting/single";
+                    url = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/invoices/reporting/single");
 
 
                 }
@@ -1610,13 +1614,13 @@ namespace RalleNo.ElectronicInvoice
 
                 if (isProduction)
                 {
-                    url = "https://gw-fatoora.zatca.gov.sa/e-invoicing/core/invoices/clearance/single";
+                    url = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/core/invoices/clearance/single");
 
                 }
                 else
                 {
 
-                    url = "https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/invoices/clearance/single";
+                    url = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/invoices/clearance/single");
 
 
                 }
@@ -1701,7 +1705,7 @@ namespace RalleNo.ElectronicInvoice
 
         public string LoginTeldedor(string UserCode, string CashierCode, string Password, string system)
         {
-            var client = new RestClient($@"https://gateway.teldedor.sa/api.asmx/login?UserCode={UserCode}&CashierCode={CashierCode}&Password={Password}&system={system}");
+            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/login?UserCode={UserCode}&CashierCode={CashierCode}&Password={Password}&system={system}"));
             client.Timeout = -1;
             var request = new RestRequest(Method.GET);
             request.AddHeader("Content-Type", "text/xml; charset=utf-8");
@@ -1725,7 +1729,7 @@ namespace RalleNo.ElectronicInvoice
 
         public string CheckBalanceTeldedor(string PortContractCode, string Securitykey, string BranchCode, string CashierCode, string TerminalCode, string PortOperationNumber, string CardID, string Swipe)
         {
-            var client = new RestClient($@"https://gateway.teldedor.sa/api.asmx/checkbalance?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CashierCode={CashierCode}&TerminalCode={TerminalCode}&PortOperationNumber={PortOperationNumber}&CardID={CardID}&Swipe={Swipe}");
+            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/checkbalance?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CashierCode={CashierCode}&TerminalCode={TerminalCode}&PortOperationNumber={PortOperationNumber}&CardID={CardID}&Swipe={Swipe}"));
             client.Timeout = -1;
             var request = new RestRequest(Method.GET);
             request.AddHeader("Content-Type", "text/xml; charset=utf-8");
@@ -1742,7 +1746,7 @@ namespace RalleNo.ElectronicInvoice
                     Response = (Checkbalance)x.Deserialize(reader);
                 }
                 string Groups = "";
-                foreach (Group obj in Response.Groups)
+                foreach (TeldedorModel.Group obj in Response.Groups)
                 {
                     Groups += "#" + obj.Itemcode + "^" + obj.Balance + "^" + obj.Familynotear + "^" + obj.Familynoteen + "^" + obj.Itemnamear + "^" + obj.Itemnameen + "^" + obj.Kindofvalueen + "^" + obj.Notear + "^" + obj.Noteen + "^" + obj.Requestid;
                 }
@@ -1760,7 +1764,7 @@ namespace RalleNo.ElectronicInvoice
 
         public VerifyPinOrOtpResponse VerifyPinOrOtpTeldedor(string PortContractCode, string Securitykey, string BranchCode, string CardID, string Swipe, string CardPin, string ItemCode, string Otp)
         {
-            var client = new RestClient($@"https://gateway.teldedor.sa/api.asmx/verifypinorotp?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CardID={CardID}&Swipe={Swipe}&CardPin={CardPin}&ItemCode={ItemCode}&OTP={Otp}");
+            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/verifypinorotp?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CardID={CardID}&Swipe={Swipe}&CardPin={CardPin}&ItemCode={ItemCode}&OTP={Otp}"));
 
             client.Timeout = -1;
             var request = new RestRequest(Method.GET);
@@ -1792,7 +1796,7 @@ namespace RalleNo.ElectronicInvoice
 
         public string SendOtpTeldedor(string PortContractCode, string Securitykey, string BranchCode, string CardID, string Swipe, string ItemCode)
         {
-            var client = new RestClient($@"https://gateway.teldedor.sa/api.asmx/sendotp?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CardID={CardID}&Swipe={Swipe}&ItemCode={ItemCode}");
+            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/sendotp?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CardID={CardID}&Swipe={Swipe}&ItemCode={ItemCode}"));
             client.Timeout = -1;
             var request = new RestRequest(Method.GET);
             request.AddHeader("Content-Type", "text/xml; charset=utf-8");
@@ -1825,7 +1829,7 @@ namespace RalleNo.ElectronicInvoice
         {
             VerifyPinOrOtpResponse verifyResp = new VerifyPinOrOtpResponse();
             verifyResp = VerifyPinOrOtpTeldedor(PortContractCode, Securitykey, BranchCode, CardID, Swipe, CardPin, ItemCode, Otp);
-            var client = new RestClient($@"https://gateway.teldedor.sa/api.asmx/maketransaction?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CashierCode={CashierCode}&TerminalCode={TerminalCode}&PortOperationNumber={PortOperatringNumber}&CardID={CardID}&Swipe={Swipe}&ItemCode={ItemCode}&InvoiceValue={InvoiceValue}&Token={verifyResp.Token}");
+            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/maketransaction?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CashierCode={CashierCode}&TerminalCode={TerminalCode}&PortOperationNumber={PortOperatringNumber}&CardID={CardID}&Swipe={Swipe}&ItemCode={ItemCode}&InvoiceValue={InvoiceValue}&Token={verifyResp.Token}"));
             client.Timeout = -1;
             var request = new RestRequest(Method.GET);
             request.AddHeader("Content-Type", "text/xml; charset=utf-8");
@@ -1856,7 +1860,7 @@ namespace RalleNo.ElectronicInvoice
 
         public string TransactionApproveTeldedor(string PortContractCode, string Securitykey, string BranchCode, string CashierCode, string TerminalCode, string PortOperatringNumber, string PortInvoiceID, string TeldedorTrID, string system)
         {
-            var client = new RestClient($@"https://gateway.teldedor.sa/api.asmx/transactionapprove?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CashierCode={CashierCode}&TerminalCode={TerminalCode}&PortOperationNumber={PortOperatringNumber}&PortInvoiceID={PortInvoiceID}&TeldedorTrID={TeldedorTrID}&system={system}");
+            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/transactionapprove?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CashierCode={CashierCode}&TerminalCode={TerminalCode}&PortOperationNumber={PortOperatringNumber}&PortInvoiceID={PortInvoiceID}&TeldedorTrID={TeldedorTrID}&system={system}"));
             client.Timeout = -1;
             var request = new RestRequest(Method.GET);
             request.AddHeader("Content-Type", "text/xml; charset=utf-8");
@@ -1914,7 +1918,7 @@ namespace RalleNo.ElectronicInvoice
             }
 
             var client = new RestClient();
-            client.BaseUrl = new Uri("https://api.license-server.example/Api/MainFiles/CheckCustomerStatus");
+            client.BaseUrl = new Uri(InfoHelper.Gateway("https://api.license-server.example/Api/MainFiles/CheckCustomerStatus"));
             client.Timeout = -1;
             var request = new RestRequest();
             request.Method = Method.GET;
@@ -1947,7 +1951,7 @@ namespace RalleNo.ElectronicInvoice
             {
                 if (comp == "1")
                 {
-                    var client = new RestClient($"https://api.oursms.com/api-a/billing/credits?username={username}&token={password}");
+                    var client = new RestClient(InfoHelper.Gateway($"https://api.oursms.com/api-a/billing/credits?username={username}&token={password}"));
                     client.Timeout = -1;
                     var request = new RestRequest(Method.GET);
                     IRestResponse response = client.Execute(request);
@@ -1979,7 +1983,7 @@ namespace RalleNo.ElectronicInvoice
             {
                 if (comp == "1")
                 {
-                    var client = new RestClient("https://api.oursms.com/api-a/msgs");
+                    var client = new RestClient(InfoHelper.Gateway("https://api.oursms.com/api-a/msgs"));
                     client.Timeout = -1;
                     var request = new RestRequest(Method.POST);
                     request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -2112,13 +2116,13 @@ namespace RalleNo.ElectronicInvoice
 
                 if (isProduction)
                 {
-                    urlSimulation = "https://gw-fatoora.zatca.gov.sa/e-invoicing/core/compliance";
+                    urlSimulation = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/core/compliance");
 
                 }
                 else
                 {
 
-                    urlSimulation = "https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/compliance";
+                    urlSimulation = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/compliance");
 
 
                 }
@@ -2171,13 +2175,13 @@ namespace RalleNo.ElectronicInvoice
 
                 if (isProduction)
                 {
-                    url = "https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/compliance/invoices";
+                    url = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/compliance/invoices");
 
                 }
                 else
                 {
 
-                    url = "https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/compliance/invoices";
+                    url = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/compliance/invoices");
 
 
                 }
@@ -2352,13 +2356,13 @@ namespace RalleNo.ElectronicInvoice
 
                 if (isProduction)
                 {
-                    urlSimulation = "https://gw-fatoora.zatca.gov.sa/e-invoicing/core/production/csids";
+                    urlSimulation = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/core/production/csids");
 
                 }
                 else
                 {
 
-                    urlSimulation = "https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/production/csids";
+                    urlSimulation = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/production/csids");
 
 
                 }
@@ -2883,7 +2887,7 @@ namespace RalleNo.ElectronicInvoice
         ""to"": ""{toMobile}"",
         ""type"": ""template"",
         ""template"": {{
-            ""name"": ""tmpname"",
+            ""name"": ""{tmpName}"",
             ""language"": {{
                 ""code"": ""{language}""
             }},

@@ -41,4 +41,42 @@ namespace RalleNo.ZatcaApiModel
         public string qrcode { get; set; }
         public string error { get; set; }
     }
+    public class InfoMessage
+    {
+        public string type { get; set; }
+        public string code { get; set; }
+        public string category { get; set; }
+        public string message { get; set; }
+        public string status { get; set; }
+    }
+    public class WarningMessage
+    {
+        public string type { get; set; }
+        public string code { get; set; }
+        public string category { get; set; }
+        public string message { get; set; }
+        public string status { get; set; }
+    }
+    public class ErrorMessage
+    {
+        public string type { get; set; }
+        public string code { get; set; }
+        public string category { get; set; }
+        public string message { get; set; }
+        public string status { get; set; }
+    }
+    public class ComplianceResponse
+    {
+        public string requestID { get; set; }
+        public string dispositionMessage { get; set; }
+        public string binarySecurityToken { get; set; }
+        public string secret { get; set; }
+        public ComplianceError errors { get; set; }
+        public string unHandelError { get; set; }
+    }
+    public class ComplianceError
+    {
+        public string category { get; set; }
+        public string code { get; set; }
+    }
 }

@@ -1272,5 +1272,32 @@ namespace RalleNo.ElectronicInvoiceHelper
                 return "-999#" + e.Message;
             }
         }
+        // Stores the certificate or private key of the file at path (its body on one line, CryptZatca) in glcalend's
+        // column (zatcacert or privatekey) for calcomp = companyid, where Getcert / GetPrivateKey read it back.
+        public string SaveToGlcalend(string sysdbCon, string companyid, string column, string path)
+        {
+            string where = "#Save" + column + "#";
+            try
+            {
+                if (!System.IO.File.Exists(path))
+                {
+                    return "-101" + where + "File not found: " + path;
+                }
+                string body = InfoHelper.ReadPrivateAndPublicKeyOneLine(path).keyOneLine;
+                if (string.IsNullOrWhiteSpace(body))
+                {
+                    return "-102" + where + "File is empty: " + path;
+                }
+                using (IDbConnection conTkn = new SqlConnection(sysdbCon))
+                {
+                    int rows = conTkn.Execute("update glcalend set " + column + " = @Value where calcomp = @companyid", new { Value = InfoHelper.CryptZatca(body), companyid });
+                    return rows > 0 ? "0" : "-103" + where + "No glcalend row for company " + companyid;
+                }
+            }
+            catch (Exception e)
+            {
+                return "-999" + where + e.Message;
+            }
+        }
     }
 }
