@@ -1,0 +1,9 @@
+using Microsoft.VisualC;
+
+namespace SecuGen.FDxSDKPro.Windows
+{
+    public enum SGFPMSecurityLevel
+    {
+        NORMAL = 5
+    }
+}
