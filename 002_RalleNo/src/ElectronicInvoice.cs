@@ -1829,7 +1829,7 @@ namespace RalleNo.ElectronicInvoice
         {
             VerifyPinOrOtpResponse verifyResp = new VerifyPinOrOtpResponse();
             verifyResp = VerifyPinOrOtpTeldedor(PortContractCode, Securitykey, BranchCode, CardID, Swipe, CardPin, ItemCode, Otp);
-            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/maketransaction?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CashierCode={CashierCode}&TerminalCode={TerminalCode}&PortOperationNumber={PortOperatringNumber}&CardID={CardID}&Swipe={Swipe}&ItemCode={ItemCode}&InvoiceValue={InvoiceValue}&Token={verifyResp.Token}"));
+            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/maketransaction?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CashierCode={CashierCode}&TerminalCode={TerminalCode}&PortOperationNumber={PortOperatringNumber}&CardID={CardID}&Swipe={Swipe}&ItemCode={ItemCode}&InvoiceValue={InvoiceValue}&Token={verifyResp?.Token}"));
             client.Timeout = -1;
             var request = new RestRequest(Method.GET);
             request.AddHeader("Content-Type", "text/xml; charset=utf-8");
