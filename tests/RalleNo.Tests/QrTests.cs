@@ -1,0 +1,27 @@
+using System;
+using System.Text;
+using RalleNo.ElectronicInvoice;
+using Xunit;
+
+namespace RalleNo.Tests
+{
+    public class QrTests
+    {
+        [Fact]
+        public void TLVutf8_writes_the_five_phase_one_fields_as_tag_length_value()
+        {
+            IProbaDll invoice = new ElectronicInvoice.ElectronicInvoice();
+            byte[] tlv = Convert.FromBase64String(invoice.TLVutf8("شركة", "300000000000003", "2022-01-01T10:00:00Z", "115.00", "15.00"));
+            string[] expected = { "شركة", "300000000000003", "2022-01-01T10:00:00Z", "115.00", "15.00" };
+            int at = 0;
+            for (int tag = 1; tag <= 5; tag++)
+            {
+                Assert.Equal(tag, tlv[at]);
+                int length = tlv[at + 1];
+                Assert.Equal(expected[tag - 1], Encoding.UTF8.GetString(tlv, at + 2, length));
+                at += 2 + length;
+            }
+            Assert.Equal(tlv.Length, at);
+        }
+    }
+}

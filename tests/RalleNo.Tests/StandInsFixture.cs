@@ -1,0 +1,84 @@
+using System;
+using System.Data.SqlClient;
+using System.IO;
+using GatewaysStandIn;
+using SqlServerStandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RalleNo.Tests
+{
+    // Starts the SQL Server and gateway stand-ins in-process, loads the schema (002_RalleNo/db) and the test data
+    // (tests/RalleNo.Tests/data), points RALLENO_GATEWAY at the gateways and works in a fresh folder, as a POS would.
+    public sealed class StandInsFixture : IDisposable
+    {
+        public const int SqlPort = 14339;
+        public const int HttpPort = 18089;
+        public const string Server = "127.0.0.1,14339";
+        public const string Gateway = "http://127.0.0.1:18089";
+
+        public readonly GatewayServer Gateways;
+        public readonly string Root;
+        public readonly string Work;
+        private readonly TdsServer tds;
+
+        public StandInsFixture()
+        {
+            Root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(Root, "RalleNo.slnx")))
+            {
+                Root = Path.GetDirectoryName(Root.TrimEnd('/'));
+            }
+            Work = Path.Combine(Path.GetTempPath(), "ralleno-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Work);
+            Directory.SetCurrentDirectory(Work);
+            tds = new TdsServer(SqlPort, Path.Combine(Work, "sql"));
+            tds.Start();
+            Gateways = new GatewayServer(HttpPort);
+            Gateways.Start();
+            Gateways.Seed(Data("gateways.json"));
+            Environment.SetEnvironmentVariable("RALLENO_GATEWAY", Gateway);
+            Load("sysdb", Path.Combine(Root, "002_RalleNo/db/sysdb.sql"), Data("sysdb.sql"));
+            Load("posysdb", Path.Combine(Root, "002_RalleNo/db/posysdb.sql"), Data("posysdb.sql"));
+            Load("dbc01y24", Path.Combine(Root, "002_RalleNo/db/company.sql"), Data("company.sql"));
+            Load("posdb", Path.Combine(Root, "002_RalleNo/db/pos.sql"), Data("pos.sql"));
+        }
+
+        public string Data(string name)
+        {
+            return Path.Combine(Root, "tests/RalleNo.Tests/data", name);
+        }
+
+        public string Connection(string db)
+        {
+            return "Data Source=" + Server + ";Initial Catalog=" + db + ";User ID=sa;Password=x";
+        }
+
+        public void Load(string db, params string[] scripts)
+        {
+            using (var con = new SqlConnection(Connection(db)))
+            {
+                con.Open();
+                foreach (string script in scripts)
+                {
+                    if (File.Exists(script))
+                    {
+                        new SqlCommand(File.ReadAllText(script), con).ExecuteNonQuery();
+                    }
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            Gateways.Dispose();
+            tds.Dispose();
+        }
+    }
+
+    [CollectionDefinition("StandIns")]
+    public class StandInsCollection : ICollectionFixture<StandInsFixture>
+    {
+    }
+}
