@@ -39,10 +39,21 @@ namespace RalleNo.Tests
             Gateways.Start();
             Gateways.Seed(Data("gateways.json"));
             Environment.SetEnvironmentVariable("RALLENO_GATEWAY", Gateway);
-            Load("sysdb", Path.Combine(Root, "002_RalleNo/db/sysdb.sql"), Data("sysdb.sql"));
-            Load("posysdb", Path.Combine(Root, "002_RalleNo/db/posysdb.sql"), Data("posysdb.sql"));
-            Load("dbc01y24", Path.Combine(Root, "002_RalleNo/db/company.sql"), Data("company.sql"));
-            Load("posdb", Path.Combine(Root, "002_RalleNo/db/pos.sql"), Data("pos.sql"));
+            LoadSchema("sysdb", "sysdb");
+            LoadSchema("posysdb", "posysdb");
+            LoadSchema("dbc01y24", "company");
+            LoadSchema("posdb", "pos");
+        }
+
+        // The schema script of the database, then each test data file named after the script (company.sql, company-*.sql).
+        private void LoadSchema(string db, string script)
+        {
+            Load(db, Path.Combine(Root, "002_RalleNo/db", script + ".sql"));
+            string folder = Path.Combine(Root, "tests/RalleNo.Tests/data");
+            string[] data = Directory.GetFiles(folder, script + "-*.sql");
+            Array.Sort(data, StringComparer.Ordinal);
+            Load(db, Path.Combine(folder, script + ".sql"));
+            Load(db, data);
         }
 
         public string Data(string name)
