@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using RalleNo.ElectronicInvoice;
@@ -10,6 +11,7 @@ namespace RalleNoHost
     // calls the IProbaDll member named on the command line with the arguments that follow
     // and prints what it returns.
     //   RalleNoHost TLVutf8 "Seller" 300000000000003 2022-01-01T10:00:00Z 115.00 15.00
+    // An argument @file stands for the file's text (a fingerprint or a UBL is longer than a command line may be).
     internal static class Program
     {
         private static int Main(string[] args)
@@ -35,7 +37,8 @@ namespace RalleNoHost
             object[] values = new object[parameters.Length];
             for (int i = 0; i < parameters.Length; i++)
             {
-                values[i] = Convert.ChangeType(args[i + 1], parameters[i].ParameterType, CultureInfo.InvariantCulture);
+                string text = args[i + 1].StartsWith("@") ? File.ReadAllText(args[i + 1].Substring(1)) : args[i + 1];
+                values[i] = Convert.ChangeType(text, parameters[i].ParameterType, CultureInfo.InvariantCulture);
             }
             IProbaDll invoice = new ElectronicInvoice();
             object result = member.Invoke(invoice, values);
