@@ -12,7 +12,7 @@ namespace RalleNo.AccountModel
         public string custnm { get; set; }
         public Nullable<decimal> rtnref { get; set; }
         public Nullable<decimal> extamt { get; set; }
-        public Nullable<decimal> invdspc { get; set; }
+        public decimal invdspc { get; set; }
         public Nullable<decimal> vat_percent { get; set; }
         public decimal PriceVatType { get; set; }
         public bool No_round_nm { get; set; }
