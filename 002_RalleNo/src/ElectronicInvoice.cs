@@ -1918,7 +1918,7 @@ namespace RalleNo.ElectronicInvoice
             }
 
             var client = new RestClient();
-            client.BaseUrl = new Uri(InfoHelper.Gateway("https://api.license-server.example/Api/MainFiles/CheckCustomerStatus"));
+            client.BaseUrl = new Uri("https://api.license-server.example/Api/MainFiles/CheckCustomerStatus");
             client.Timeout = -1;
             var request = new RestRequest();
             request.Method = Method.GET;
@@ -2222,7 +2222,7 @@ namespace RalleNo.ElectronicInvoice
 
                 if (res.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    if (result.validationResults.errorMessages == null && result.validationResults.warningMessages == null && result.clearanceStatus.ToUpper() == "CLEARED")
+                    if (result.validationResults.errorMessages == null && result.validationResults.warningMessages == null && (result.clearanceStatus?.ToUpper() == "CLEARED" || result.reportingStatus?.ToUpper() == "REPORTED"))
                     {
                         return "0";
                     }

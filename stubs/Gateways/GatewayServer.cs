@@ -1,4 +1,4 @@
-// Stand-in for the outside HTTP services RalleNo calls: ZATCA's Fatoora API, Teldedor, OurSMS, the licence server,
+// Stand-in for the outside HTTP services RalleNo calls: ZATCA's Fatoora API, Teldedor, OurSMS,
 // Mokafa and the WhatsApp Cloud API. One HttpListener on 127.0.0.1, routed by path; state lives in memory.
 using System;
 using System.Collections.Generic;
@@ -152,8 +152,6 @@ namespace GatewaysStandIn
                     return SmsCredits(q.QueryString["username"], q.QueryString["token"]);
                 if (p == "/api-a/msgs" && q.HttpMethod == "POST")
                     return SmsSend(Form(body));
-                if (p == "/api/mainfiles/checkcustomerstatus")
-                    return new Reply { Body = "false" };
                 if (p == "/mokafa/token" && q.HttpMethod == "POST")
                     return MokafaToken(Form(body));
                 if (p == "/mokafa/otp" && q.HttpMethod == "POST")

@@ -206,13 +206,15 @@ namespace RalleNo.Tests
         }
 
         [Fact]
-        public void ZatcaComplianceInvoice_passes_a_signed_standard_invoice_and_refuses_a_changed_one()
+        public void ZatcaComplianceInvoice_passes_signed_standard_and_simplified_invoices_and_refuses_a_changed_one()
         {
             ComplianceResponse csid = ComplianceCsid();
             zatcaDllResponsModel signed = invoice.ZatcaDll(Path.Combine(Directory.GetCurrentDirectory(), "ti.xml"), InvoiceSimple.TI, csid.binarySecurityToken, Body("key-ec.pem"));
+            zatcaDllResponsModel simplified = invoice.ZatcaDll(Path.Combine(Directory.GetCurrentDirectory(), "csi.xml"), InvoiceSimple.SI, csid.binarySecurityToken, Body("key-ec.pem"));
             Assert.Null(signed.error);
 
             Assert.Equal("0", invoice.ZatcaComplianceInvoice(signed.hash, InvoiceSimple.TIU, signed.singUbl, csid.binarySecurityToken, csid.secret, false));
+            Assert.Equal("0", invoice.ZatcaComplianceInvoice(simplified.hash, InvoiceSimple.SIU, simplified.singUbl, csid.binarySecurityToken, csid.secret, false));
 
             string changed = signed.singUbl.Replace(">103.50<", ">93.50<");
             string answer = invoice.ZatcaComplianceInvoice(signed.hash, InvoiceSimple.TIU, changed, csid.binarySecurityToken, csid.secret, false);

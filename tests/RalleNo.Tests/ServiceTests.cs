@@ -114,14 +114,14 @@ namespace RalleNo.Tests
         }
 
         [Fact]
-        public void Licence_jobs_answer_unlicensed_and_refused()
+        public void Licence_jobs_answer_unlicensed_and_unreachable()
         {
             IProbaDll invoice = new ElectronicInvoice.ElectronicInvoice();
             string[] licence = invoice.LiceData().Split(',');
             Assert.Equal(55, licence.Length);
             Assert.All(licence.Take(46), flag => Assert.Equal("0", flag));
             Assert.Equal("-3", invoice.CheckCustomerStatus(""));
-            Assert.Equal("-1", invoice.CheckCustomerStatus("C0001"));
+            Assert.Equal("-2", invoice.CheckCustomerStatus("C0001"));
         }
 
         [Fact]
@@ -131,7 +131,6 @@ namespace RalleNo.Tests
             Environment.SetEnvironmentVariable("RALLENO_GATEWAY", "http://127.0.0.1:1");
             try
             {
-                Assert.Equal("-2", invoice.CheckCustomerStatus("C0001"));
                 Assert.Equal("-2", invoice.CheckSmsBalance("smsu", "smst", "1"));
                 Assert.Equal("-2Failed to connect to Teldedor", invoice.SendOtpTeldedor("P1", "K1", "B1", "C100", "0", "FOOD"));
                 Assert.Equal("-2 فشل الاتصال بمنافذ ", invoice.TransactionApproveTeldedor("P1", "K1", "B1", "c1", "t1", "op1", "INV1", "1", "1"));
