@@ -10,5 +10,6 @@ status=0
 xvfb-run -a mono "$runner" tests/RalleNo.Tests/bin/Debug/net48/RalleNo.Tests.dll -noshadow -xml "$results" || status=$?
 passed=$(grep -o 'result="Pass"' "$results" | wc -l || true)
 failed=$(grep -o 'result="Fail"' "$results" | wc -l || true)
+rm -rf "$(dirname "$results")"
 echo "tests: $passed passed, $failed failed"
 exit $status

@@ -101,7 +101,7 @@ namespace GatewaysStandIn
                 return Json(401, new { error = "invalid_client" });
             var token = Random(24);
             mokafaAccess[token] = id;
-            return Json(200, new { access_token = token, token_type = "Bearer", expires_in = 3600, scope = Get(f, "scope") });
+            return Json(200, new { access_token = token });
         }
 
         // The merchant's access token and merchantToken must belong together.

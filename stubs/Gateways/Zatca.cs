@@ -75,7 +75,7 @@ namespace GatewaysStandIn
             if (!clearance && !compliance && op != "invoices/reporting/single")
                 return new Reply { Status = 404, Type = "text/plain", Body = "no such route" };
             if (auth == null || auth.Production == compliance)
-                return Json(401, Validation(new[] { Err("Authentication", "Invalid-Credentials", "Unauthorized: token and secret of a " + (compliance ? "compliance" : "production") + " CSID are needed", "ERROR") }, null, null, null));
+                return Json(401, Validation(new[] { Err("Authentication", "Invalid-Credentials", "Unauthorized: token and secret of a " + (compliance ? "compliance" : "production") + " CSID are needed") }, null, null));
             var errors = new List<object>();
             string xml = null;
             var invoice = (string)j["invoice"];
@@ -87,7 +87,7 @@ namespace GatewaysStandIn
             {
             }
             if (string.IsNullOrEmpty(xml))
-                errors.Add(Err("INVOICE_ERRORS", "invalid-invoice", "invoice is missing or not base64", "ERROR"));
+                errors.Add(Err("INVOICE_ERRORS", "invalid-invoice", "invoice is missing or not base64"));
             XDocument doc = null;
             if (xml != null)
             {
@@ -97,7 +97,7 @@ namespace GatewaysStandIn
                 }
                 catch (Exception ex)
                 {
-                    errors.Add(Err("XSD_SCHEMA_ERROR", "invalid-xml", "invoice is not XML: " + ex.Message, "ERROR"));
+                    errors.Add(Err("XSD_SCHEMA_ERROR", "invalid-xml", "invoice is not XML: " + ex.Message));
                 }
             }
             string typeName = null;
@@ -106,15 +106,15 @@ namespace GatewaysStandIn
                 var cbc = (XNamespace)"urn:oasis:names:specification:ubl:schema:xsd:CommonBasicComponents-2";
                 var uuid = doc.Root.Element(cbc + "UUID")?.Value;
                 if ((string)j["uuid"] == null || uuid == null || !string.Equals(uuid.Trim(), ((string)j["uuid"]).Trim(), StringComparison.OrdinalIgnoreCase))
-                    errors.Add(Err("INVOICE_ERRORS", "invalid-uuid", "uuid in the request does not match the invoice's cbc:UUID", "ERROR"));
+                    errors.Add(Err("INVOICE_ERRORS", "invalid-uuid", "uuid in the request does not match the invoice's cbc:UUID"));
                 typeName = doc.Root.Element(cbc + "InvoiceTypeCode")?.Attribute("name")?.Value;
                 var hash = Hash(xml);
                 if ((string)j["invoiceHash"] == null || hash != (string)j["invoiceHash"])
-                    errors.Add(Err("INVOICE_HASHING_ERRORS", "invalid-invoice-hash", "invoiceHash does not match the hash computed from the invoice", "ERROR"));
+                    errors.Add(Err("INVOICE_HASHING_ERRORS", "invalid-invoice-hash", "invoiceHash does not match the hash computed from the invoice"));
                 if (typeName == null || typeName.Length < 2 || (typeName[1] != '1' && typeName[1] != '2'))
-                    errors.Add(Err("INVOICE_ERRORS", "invalid-invoice-type", "InvoiceTypeCode name must start with 01 (standard) or 02 (simplified)", "ERROR"));
+                    errors.Add(Err("INVOICE_ERRORS", "invalid-invoice-type", "InvoiceTypeCode name must start with 01 (standard) or 02 (simplified)"));
                 else if (!compliance && (typeName[1] == '1') != clearance)
-                    errors.Add(Err("INVOICE_ERRORS", "invoice-type-mismatch", clearance ? "a simplified invoice is reported, not cleared" : "a standard invoice is cleared, not reported", "ERROR"));
+                    errors.Add(Err("INVOICE_ERRORS", "invoice-type-mismatch", clearance ? "a simplified invoice is reported, not cleared" : "a standard invoice is cleared, not reported"));
             }
             bool ok = errors.Count == 0;
             bool standard = typeName != null && typeName.Length > 1 && typeName[1] == '1';
@@ -123,8 +123,7 @@ namespace GatewaysStandIn
                 cs = ok ? "CLEARED" : "NOT_CLEARED";
             else
                 rs = ok ? "REPORTED" : "NOT_REPORTED";
-            var info = ok ? new[] { Err("XSD validation", "XSD_ZATCA_VALID", "Complied with UBL 2.1 standards in line with ZATCA specifications", "PASS", "INFO") } : null;
-            var res = Validation(ok ? null : errors.ToArray(), info, cs, rs);
+            var res = Validation(ok ? null : errors.ToArray(), cs, rs);
             if (ok && clearance)
                 res["clearedInvoice"] = invoice;
             return Json(ok ? 200 : 400, res);
@@ -183,7 +182,6 @@ namespace GatewaysStandIn
             return new
             {
                 requestID = id,
-                tokenType = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3",
                 dispositionMessage = "ISSUED",
                 binarySecurityToken = token,
                 secret
@@ -225,11 +223,9 @@ namespace GatewaysStandIn
             }
         }
 
-        static JObject Validation(object[] errors, object[] info, string clearanceStatus, string reportingStatus)
+        static JObject Validation(object[] errors, string clearanceStatus, string reportingStatus)
         {
-            var v = new JObject { ["status"] = errors == null ? "PASS" : "ERROR" };
-            if (info != null)
-                v["infoMessages"] = JArray.FromObject(info);
+            var v = new JObject();
             if (errors != null)
                 v["errorMessages"] = JArray.FromObject(errors);
             var o = new JObject { ["validationResults"] = v };
@@ -240,7 +236,6 @@ namespace GatewaysStandIn
             return o;
         }
 
-        static object Err(string category, string code, string message, string status = null, string type = null) =>
-            status == null ? (object)new { category, code, message } : new { type = type ?? "ERROR", code, category, message, status };
+        static object Err(string category, string code, string message) => new { category, code, message };
     }
 }

@@ -158,18 +158,11 @@ namespace SDKNETFrameWorkLib.GeneralLogic
             return new X509Certificate(Der(base64));
         }
 
-        // The EC private key as SEC1 "EC PRIVATE KEY" or PKCS#8 DER; a SEC1 key without a curve is on secp256k1.
+        // The EC private key as SEC1 "EC PRIVATE KEY" with its curve, as openssl ecparam -genkey writes it.
         public static AsymmetricKeyParameter PrivateKey(string base64)
         {
-            byte[] der = Der(base64);
-            Asn1Sequence seq = Asn1Sequence.GetInstance(der);
-            if (seq.Count > 2 && seq[1] is Asn1Sequence)
-            {
-                return PrivateKeyFactory.CreateKey(der);
-            }
-            ECPrivateKeyStructure sec1 = ECPrivateKeyStructure.GetInstance(seq);
-            DerObjectIdentifier curve = sec1.Parameters as DerObjectIdentifier ?? SecObjectIdentifiers.SecP256k1;
-            return new ECPrivateKeyParameters("EC", sec1.GetKey(), curve);
+            ECPrivateKeyStructure sec1 = ECPrivateKeyStructure.GetInstance(Der(base64));
+            return new ECPrivateKeyParameters("EC", sec1.GetKey(), (DerObjectIdentifier)sec1.Parameters);
         }
 
         public static string Sign(AsymmetricKeyParameter key, byte[] hash)

@@ -37,27 +37,16 @@ namespace SqlServerStandIn
 			}, I);
 			sql = Regex.Replace(sql, @"\bdbo\s*\.", "", I);
 			sql = Regex.Replace(sql, @"\bisnull\s*\(", "ifnull(", I);
-			sql = Regex.Replace(sql, @"\blen\s*\(", "length(", I);
-			sql = Regex.Replace(sql, @"\bgetdate\s*\(\s*\)", "(strftime('%Y-%m-%d %H:%M:%f','now','localtime'))", I);
-			sql = Regex.Replace(sql, @"\bnewid\s*\(\s*\)", "(upper(hex(randomblob(4))||'-'||hex(randomblob(2))||'-4'||substr(hex(randomblob(2)),2)||'-'||substr('89AB',1+abs(random())%4,1)||substr(hex(randomblob(2)),2)||'-'||hex(randomblob(6))))", I);
-			sql = Regex.Replace(sql, @"\bscope_identity\s*\(\s*\)", "last_insert_rowid()", I);
 			sql = Regex.Replace(sql, @"@@rowcount\b", "\u0002", I);
-			sql = Regex.Replace(sql, @"\b(?:big)?int\s+identity\s*\(\s*\d+\s*,\s*\d+\s*\)(?:\s+not\s+null)?(?:\s+primary\s+key)?", "INTEGER PRIMARY KEY AUTOINCREMENT", I);
-			sql = Regex.Replace(sql, @"\b(?:non)?clustered\b|\bcollate\s+\w+", "", I);
 			sql = Regex.Replace(sql, @"\(\s*max\s*\)", "", I);
 			sql = Convert(sql);
 			var list = new List<string>();
-			foreach (string part in Regex.Split(sql, @";|^\s*go\s*$", RegexOptions.Multiline | I))
+			foreach (string part in sql.Split(';'))
 			{
 				string s = part.Trim();
 				if (s.Length == 0 || Regex.IsMatch(s, @"^set\s", I))
 				{
 					continue;
-				}
-				Match t = Regex.Match(s, @"^select\s+(distinct\s+)?top\s*\(?\s*(\d+)\s*\)?", I);
-				if (t.Success)
-				{
-					s = "select " + t.Groups[1].Value + s.Substring(t.Length) + " limit " + t.Groups[2].Value;
 				}
 				list.Add(Regex.Replace(s, "\u0001(\\d+)\u0001", m => lits[int.Parse(m.Groups[1].Value)]));
 			}

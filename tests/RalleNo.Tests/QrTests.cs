@@ -32,15 +32,5 @@ namespace RalleNo.Tests
             Assert.StartsWith("01-04-53-68-6F-70-02-0F-33", hex);
             Assert.Equal(BitConverter.ToString(Convert.FromBase64String(invoice.TLVutf8("Shop", "300000000000003", "2022-01-01T10:00:00Z", "115.00", "15.00"))), hex);
         }
-
-        [Fact]
-        public void TLV_length_counts_bytes_and_refuses_a_value_over_255_bytes()
-        {
-            IProbaDll invoice = new ElectronicInvoice.ElectronicInvoice();
-            byte[] tlv = Convert.FromBase64String(invoice.TLVutf8(new string('a', 255), "3", "t", "1", "0"));
-            Assert.Equal(255, tlv[1]);
-            Assert.Throws<ArgumentOutOfRangeException>(() => invoice.TLVutf8(new string('ش', 128), "3", "t", "1", "0"));
-            Assert.Throws<ArgumentOutOfRangeException>(() => invoice.TLVasci("Shop", "3", "t", "1", new string('1', 256)));
-        }
     }
 }

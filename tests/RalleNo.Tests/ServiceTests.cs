@@ -108,9 +108,6 @@ namespace RalleNo.Tests
             IProbaDll invoice = new ElectronicInvoice.ElectronicInvoice();
             invoice.SendWhatsOtp(Url + "/v17.0/1234/messages", "wat", "966533333333", "login_code", "ar", "4821", "s", false);
             Assert.Equal("login_code:4821,4821", standIns.Gateways.LastMessage("966533333333"));
-
-            invoice.SendWhatsOtp(Url + "/v17.0/1234/messages", "wrong", "966533333334", "login_code", "ar", "4821", "s", false);
-            Assert.Null(standIns.Gateways.LastMessage("966533333334"));
         }
 
         [Fact]

@@ -30,7 +30,8 @@ namespace RalleNo.Tests
             {
                 Root = Path.GetDirectoryName(Root.TrimEnd('/'));
             }
-            Work = Path.Combine(Path.GetTempPath(), "ralleno-tests-" + Guid.NewGuid().ToString("N"));
+            // Work sits one folder down: the code's Windows paths ("folder\\name") land beside it, in that folder.
+            Work = Path.Combine(Path.GetTempPath(), "ralleno-tests-" + Guid.NewGuid().ToString("N"), "work");
             Directory.CreateDirectory(Work);
             Directory.SetCurrentDirectory(Work);
             tds = new TdsServer(SqlPort, Path.Combine(Work, "sql"));
@@ -85,6 +86,8 @@ namespace RalleNo.Tests
         {
             Gateways.Dispose();
             tds.Dispose();
+            Directory.SetCurrentDirectory(Root);
+            Directory.Delete(Path.GetDirectoryName(Work), true);
         }
     }
 

@@ -43,27 +43,21 @@ namespace RalleNo.ZatcaApiModel
     }
     public class InfoMessage
     {
-        public string type { get; set; }
         public string code { get; set; }
         public string category { get; set; }
         public string message { get; set; }
-        public string status { get; set; }
     }
     public class WarningMessage
     {
-        public string type { get; set; }
         public string code { get; set; }
         public string category { get; set; }
         public string message { get; set; }
-        public string status { get; set; }
     }
     public class ErrorMessage
     {
-        public string type { get; set; }
         public string code { get; set; }
         public string category { get; set; }
         public string message { get; set; }
-        public string status { get; set; }
     }
     public class ComplianceResponse
     {

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 
 namespace RalleNo.ElectronicInvoiceHelper
@@ -8,26 +7,17 @@ namespace RalleNo.ElectronicInvoiceHelper
 	{
 		public static void WriteTag(Stream stream, int tag)
 		{
-			WriteByte(stream, tag, "tag");
+			stream.WriteByte((byte)tag);
 		}
 
 		public static void WriteLength(Stream stream, int length)
 		{
-			WriteByte(stream, length, "length");
+			stream.WriteByte((byte)length);
 		}
 
 		public static void WriteValue(Stream stream, byte[] value, int length)
 		{
 			stream.Write(value, 0, length);
-		}
-
-		private static void WriteByte(Stream stream, int value, string name)
-		{
-			if (value < 0 || value > 255)
-			{
-				throw new ArgumentOutOfRangeException(name, value, "A TLV " + name + " must fit in one byte (0-255).");
-			}
-			stream.WriteByte((byte)value);
 		}
 	}
 }

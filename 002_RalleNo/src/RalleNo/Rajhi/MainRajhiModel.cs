@@ -6,10 +6,7 @@ namespace RalleNo.Rajhi
     public class TokenResponseModel
     {
         public string access_token { get; set; }
-        public string token_type { get; set; }
-        public int expires_in { get; set; }
         public string error { get; set; }
-        public string error_description { get; set; }
     }
     public class RequestResponseModel
     {
