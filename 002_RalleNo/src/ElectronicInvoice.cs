@@ -436,7 +436,7 @@ namespace RalleNo.ElectronicInvoice
                 var result = firstRes + "#" + transactionStatus + "#" + InvoiceTotalAmount + "#" + Currency + "#" + AvailableBalance + "#" + BalanceSign + "#" + Rrn + "#" + AuthorizationCode + "#" + RightPadToColumnCount + "#" + TraceId + "#" + HostReference + "#" + MessageOnScreen;
 
 
-                if (!result.StartsWith("/0/0/0"))
+                if (!result.StartsWith("\0\0\0", StringComparison.Ordinal))
                 {
                     return result;
                 }
@@ -482,9 +482,9 @@ namespace RalleNo.ElectronicInvoice
 
                 if (ubl.Item2 != "0")
                 {
-                    updatequery = string.Format("update sales_ei set einv_is_sent = 5 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", ubl.Item2, branch, invtype, invno);
+                    updatequery = "update sales_ei set einv_is_sent = 5 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = ubl.Item2, Branch = branch, Invtype = invtype, Invno = invno });
 
                     return ubl.Item2;
                 }
@@ -551,9 +551,9 @@ namespace RalleNo.ElectronicInvoice
                     {
                         result = "-999#CreateTaxInvoiceUBL#SignDocument#" + fatoraException + resultSigning.ErrorMessage ?? "";
 
-                        updatequery = string.Format("update sales_ei set einv_is_sent = 5 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", result, branch, invtype, invno);
+                        updatequery = "update sales_ei set einv_is_sent = 5 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                        InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                        InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = result, Branch = branch, Invtype = invtype, Invno = invno });
 
                         return result;
                     }
@@ -631,9 +631,9 @@ namespace RalleNo.ElectronicInvoice
                                 {
                                     result = "-999#ZatcaClearance#Cant Get QRcode From Zatca Ubl";
 
-                                    updatequery = string.Format("update sales_ei set einv_is_sent = 4 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", result, branch, invtype, invno);
+                                    updatequery = "update sales_ei set einv_is_sent = 4 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = result, Branch = branch, Invtype = invtype, Invno = invno });
 
                                     return result;
                                 }
@@ -645,9 +645,9 @@ namespace RalleNo.ElectronicInvoice
 
                                     result = "-999#ZatcaClearance#Cant Get Hash From Zatca Ubl";
 
-                                    updatequery = string.Format("update sales_ei set einv_is_sent = 4 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", result, branch, invtype, invno);
+                                    updatequery = "update sales_ei set einv_is_sent = 4 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = result, Branch = branch, Invtype = invtype, Invno = invno });
 
                                     return result;
 
@@ -746,9 +746,9 @@ namespace RalleNo.ElectronicInvoice
                                 {
                                     meg = "-999#ZatcaClearance#ResponseStatus:" + responseSimulation.StatusCode.ToString() + "#" + ElectronicHelper.GetErrors(result_.validationResults.errorMessages, result_.validationResults.warningMessages);
 
-                                    updatequery = string.Format("update sales_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", meg, branch, invtype, invno);
+                                    updatequery = "update sales_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = meg, Branch = branch, Invtype = invtype, Invno = invno });
 
                                     return meg;
 
@@ -757,9 +757,9 @@ namespace RalleNo.ElectronicInvoice
                                 {
                                     meg = "-999#ZatcaClearance#ResponseStatus:" + responseSimulation.StatusCode.ToString() + "#" + ElectronicHelper.GetErrors(result_.validationResults.errorMessages, result_.validationResults.warningMessages);
 
-                                    updatequery = string.Format("update sales_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", meg, branch, invtype, invno);
+                                    updatequery = "update sales_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = meg, Branch = branch, Invtype = invtype, Invno = invno });
 
                                     return meg;
 
@@ -768,9 +768,9 @@ namespace RalleNo.ElectronicInvoice
                                 {
                                     meg = "-999#ZatcaClearance#ResponseStatus:" + responseSimulation.StatusCode.ToString();
 
-                                    updatequery = string.Format("update sales_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", meg, branch, invtype, invno);
+                                    updatequery = "update sales_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = meg, Branch = branch, Invtype = invtype, Invno = invno });
 
                                     return meg;
 
@@ -785,9 +785,9 @@ namespace RalleNo.ElectronicInvoice
                             {
                                 meg = "-999#ZatcaClearance#ResponseStatus:" + responseSimulation.StatusCode.ToString() + "#" + ElectronicHelper.GetErrors(result_.validationResults.errorMessages, result_.validationResults.warningMessages);
 
-                                updatequery = string.Format("update sales_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", meg, branch, invtype, invno);
+                                updatequery = "update sales_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                                InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                                InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = meg, Branch = branch, Invtype = invtype, Invno = invno });
 
                                 return meg;
 
@@ -796,9 +796,9 @@ namespace RalleNo.ElectronicInvoice
                             {
                                 meg = "-999#ZatcaClearance#ResponseStatus:" + responseSimulation.StatusCode.ToString() + "#" + ElectronicHelper.GetErrors(result_.validationResults.errorMessages, result_.validationResults.warningMessages);
 
-                                updatequery = string.Format("update sales_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", meg, branch, invtype, invno);
+                                updatequery = "update sales_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                                InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                                InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = meg, Branch = branch, Invtype = invtype, Invno = invno });
 
                                 return meg;
 
@@ -807,9 +807,9 @@ namespace RalleNo.ElectronicInvoice
                             {
                                 meg = "-999#ZatcaClearance#ResponseStatus:" + responseSimulation.StatusCode.ToString();
 
-                                updatequery = string.Format("update sales_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", meg, branch, invtype, invno);
+                                updatequery = "update sales_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                                InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                                InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = meg, Branch = branch, Invtype = invtype, Invno = invno });
 
                                 return meg;
 
@@ -822,9 +822,9 @@ namespace RalleNo.ElectronicInvoice
                     catch (Exception ex)
                     {
                         var m = "-9991#ZatcaClearance#" + ex.Message;
-                        updatequery = string.Format("update sales_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", m, branch, invtype, invno);
+                        updatequery = "update sales_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                        InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                        InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = m, Branch = branch, Invtype = invtype, Invno = invno });
                         return m;
                     }
 
@@ -879,9 +879,9 @@ namespace RalleNo.ElectronicInvoice
                         {
                             result = "-999#CreateTaxInvoiceUBL#S#SignDocument#" + fatoraException;
 
-                            updatequery1 = string.Format("update sales_ei set einv_is_sent = 5 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", result, branch, invtype, invno);
+                            updatequery1 = "update sales_ei set einv_is_sent = 5 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                            InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery1);
+                            InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery1, new { Reason = result, Branch = branch, Invtype = invtype, Invno = invno });
 
                             return result;
                         }
@@ -902,9 +902,9 @@ namespace RalleNo.ElectronicInvoice
                         {
                             result = "-999#Simplified#Cant Get QRcode From Ubl";
 
-                            updatequery = string.Format("update sales_ei set einv_is_sent = 4 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", result, branch, invtype, invno);
+                            updatequery = "update sales_ei set einv_is_sent = 4 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                            InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                            InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = result, Branch = branch, Invtype = invtype, Invno = invno });
 
                             return result;
                         }
@@ -916,9 +916,9 @@ namespace RalleNo.ElectronicInvoice
 
                             result = "-999#Simplified#Cant Get Hash From Ubl";
 
-                            updatequery = string.Format("update sales_ei set einv_is_sent = 4 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", result, branch, invtype, invno);
+                            updatequery = "update sales_ei set einv_is_sent = 4 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                            InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                            InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = result, Branch = branch, Invtype = invtype, Invno = invno });
 
                             return result;
 
@@ -953,9 +953,9 @@ namespace RalleNo.ElectronicInvoice
                     {
                         result = "-9993#CreateTaxInvoiceUBL#Simplify#" + ex.Message;
 
-                        updatequery = string.Format("update sales_ei set einv_is_sent = 5 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", result, branch, invtype, invno);
+                        updatequery = "update sales_ei set einv_is_sent = 5 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                        InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                        InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = result, Branch = branch, Invtype = invtype, Invno = invno });
 
                         return result;
                     }
@@ -984,9 +984,9 @@ namespace RalleNo.ElectronicInvoice
 
                 if (ubl.Item2 != "0")
                 {
-                    updatequery = string.Format("update pos_ei set einv_is_sent = 5 , reason_not_sent = '{0}' where company = '{1}' and contr = {2} and ref ={3}", ubl.Item2, branch, contr, reff);
+                    updatequery = "update pos_ei set einv_is_sent = 5 , reason_not_sent = @Reason where company = @Branch and contr = @Contr and ref = @Invno";
 
-                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = ubl.Item2, Branch = branch, Contr = contr, Invno = reff });
 
                     return ubl.Item2;
                 }
@@ -1027,7 +1027,7 @@ namespace RalleNo.ElectronicInvoice
                     {
                         if (!item.IsValid)
                         {
-                            fatoraException = item.Operation + " === " + item.ErrorMessage + "\n";
+                            fatoraException += item.Operation + " === " + item.ErrorMessage + "\n";
                         }
                     }
 
@@ -1035,9 +1035,9 @@ namespace RalleNo.ElectronicInvoice
                     {
                         result = "-999#CreateTaxInvoiceUBL#S#SignDocument#" + fatoraException;
 
-                        updatequery = string.Format("update pos_ei set einv_is_sent = 5 , reason_not_sent = '{0}' where company = '{1}' and contr = {2} and ref ={3}", result, branch, contr, reff);
+                        updatequery = "update pos_ei set einv_is_sent = 5 , reason_not_sent = @Reason where company = @Branch and contr = @Contr and ref = @Invno";
 
-                        InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                        InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = result, Branch = branch, Contr = contr, Invno = reff });
 
                         return result;
                     }
@@ -1058,9 +1058,9 @@ namespace RalleNo.ElectronicInvoice
                     {
                         result = "-999#Simplified#Cant Get QRcode From Ubl";
 
-                        updatequery = string.Format("update pos_ei set einv_is_sent = 4 , reason_not_sent = '{0}' where company = '{1}' and contr = {2} and ref ={3}", result, branch, contr, reff);
+                        updatequery = "update pos_ei set einv_is_sent = 4 , reason_not_sent = @Reason where company = @Branch and contr = @Contr and ref = @Invno";
 
-                        InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                        InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = result, Branch = branch, Contr = contr, Invno = reff });
 
                         return result;
                     }
@@ -1072,9 +1072,9 @@ namespace RalleNo.ElectronicInvoice
 
                         result = "-999#Simplified#Cant Get Hash From Ubl";
 
-                        updatequery = string.Format("update pos_ei set einv_is_sent = 4 , reason_not_sent = '{0}' where company = '{1}' and contr = {2} and ref ={3}", result, branch, contr, reff);
+                        updatequery = "update pos_ei set einv_is_sent = 4 , reason_not_sent = @Reason where company = @Branch and contr = @Contr and ref = @Invno";
 
-                        InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                        InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = result, Branch = branch, Contr = contr, Invno = reff });
 
                         return result;
 
@@ -1109,9 +1109,9 @@ namespace RalleNo.ElectronicInvoice
                 {
                     result = "-9993#CreateTaxInvoiceUBL#Simplify#" + ex.Message;
 
-                    updatequery = string.Format("update pos_ei set einv_is_sent = 5 , reason_not_sent = '{0}' where company = '{1}' and contr = {2} and ref ={3}", result, branch, contr, reff);
+                    updatequery = "update pos_ei set einv_is_sent = 5 , reason_not_sent = @Reason where company = @Branch and contr = @Contr and ref = @Invno";
 
-                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery);
+                    InfoHelper.UpdateInvStatusInDatabase(_UBLGenerator.dbCon, updatequery, new { Reason = result, Branch = branch, Contr = contr, Invno = reff });
 
                     return result;
                 }
@@ -1153,9 +1153,9 @@ namespace RalleNo.ElectronicInvoice
             try
             {
                 requestModel requestModel = new requestModel();
-                using (var db = new System.Data.SqlClient.SqlConnection(""))
+                using (var db = new System.Data.SqlClient.SqlConnection(new ElectronicHelper().GetConnectionString(servername, "dbc" + companycode + "y" + yrcode.Trim().Substring(2, 2))))
                 {
-                    requestModel = db.Query<requestModel>("select fullhash,uuid,ubl from sales_ei where company = @Branch and invtype = @Invtype and ref = @Invno", new { Branch = branch, Invtype = invtype, Invno = invno }).FirstOrDefault();
+                    requestModel = db.Query<requestModel>("select CurrentInvoiceHash,uuid,ubl from sales_ei where company = @Branch and invtype = @Invtype and ref = @Invno", new { Branch = branch, Invtype = invtype, Invno = invno }).FirstOrDefault();
                 }
                 if (requestModel == null)
                 {
@@ -1174,12 +1174,12 @@ namespace RalleNo.ElectronicInvoice
 
                 request.AddHeader("Content-Type", "application/json");
 
-                var invoiceHash = uuid;
+                var invoiceHash = requestModel.CurrentInvoiceHash;
 
                 var body = @"{" + "\n" +
                                 String.Format(@"  ""invoiceHash"": ""{0}"",", invoiceHash) + "\n" +
                                 String.Format(@"  ""uuid"": ""{0}"",", uuid) + "\n" +
-                                String.Format(@"  ""invoice"": ""{0}""", invoiceHash) + "\n" +
+                                String.Format(@"  ""invoice"": ""{0}""", Convert.ToBase64String(Encoding.UTF8.GetBytes(requestModel.ubl))) + "\n" +
                               @"}";
 
                 request.AddParameter("application/json", body, ParameterType.RequestBody);
@@ -1233,7 +1233,7 @@ namespace RalleNo.ElectronicInvoice
             try
             {
 
-                var result = "";
+                var result = "0";
                 var updatequery = "";
 
                 requestModel requestModel = new requestModel();
@@ -1248,9 +1248,9 @@ namespace RalleNo.ElectronicInvoice
                 {
                     result = "-9991" + "#" + "ZatcaReporting" + "#" + "No Data to Send";
 
-                    updatequery = string.Format("update sales_ei set einv_is_sent = 4 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", result, branch, invtype, invno);
+                    updatequery = "update sales_ei set einv_is_sent = 4 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                    InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                    InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Invtype = invtype, Invno = invno });
 
                     return result;
                 }
@@ -1315,17 +1315,17 @@ namespace RalleNo.ElectronicInvoice
 
                             result = "-9992" + "#" + "ZatcaReporting" + "#" + response.StatusCode.ToString() + "#" + ElectronicHelper.GetErrors(res.validationResults.errorMessages, res.validationResults.warningMessages);
 
-                            updatequery = string.Format("update sales_ei set einv_is_sent = 2 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", result, branch, invtype, invno);
+                            updatequery = "update sales_ei set einv_is_sent = 2 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                            InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                            InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Invtype = invtype, Invno = invno });
 
                             return result;
 
                         }
 
-                        updatequery = string.Format("update sales_ei set einv_is_sent = 3 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", result, branch, invtype, invno);
+                        updatequery = "update sales_ei set einv_is_sent = 3 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Invtype = invtype, Invno = invno });
 
                         return result;
                     }
@@ -1336,9 +1336,9 @@ namespace RalleNo.ElectronicInvoice
 
                             result = "-9994" + "#" + "ZatcaReporting" + "#" + ElectronicHelper.GetErrors(res.validationResults.errorMessages, res.validationResults.warningMessages);
 
-                            updatequery = string.Format("update sales_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", result, branch, invtype, invno);
+                            updatequery = "update sales_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                            InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                            InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Invtype = invtype, Invno = invno });
 
                             return result;
 
@@ -1348,9 +1348,9 @@ namespace RalleNo.ElectronicInvoice
 
                             result = "-9995" + "#" + "ZatcaReporting" + "#" + "Invoice Not Cleared";
 
-                            updatequery = string.Format("update sales_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", result, branch, invtype, invno);
+                            updatequery = "update sales_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                            InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                            InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Invtype = invtype, Invno = invno });
 
                             return result;
 
@@ -1363,9 +1363,9 @@ namespace RalleNo.ElectronicInvoice
                     {
                         result = "-9996" + "#" + "ZatcaReporting" + "#" + response.StatusCode.ToString() + "#" + ElectronicHelper.GetErrors(res.validationResults.errorMessages, res.validationResults.warningMessages);
 
-                        updatequery = string.Format("update sales_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", result, branch, invtype, invno);
+                        updatequery = "update sales_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Invtype = invtype, Invno = invno });
 
                         return result;
 
@@ -1374,9 +1374,9 @@ namespace RalleNo.ElectronicInvoice
                     {
                         result = "-9997" + "#" + "ZatcaReporting" + "#" + response.StatusCode.ToString() + "#" + ElectronicHelper.GetErrors(res.validationResults.errorMessages, res.validationResults.warningMessages);
 
-                        updatequery = string.Format("update sales_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", result, branch, invtype, invno);
+                        updatequery = "update sales_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Invtype = invtype, Invno = invno });
 
                         return result;
 
@@ -1385,9 +1385,9 @@ namespace RalleNo.ElectronicInvoice
                     {
                         result = "-9998" + "#" + "ZatcaReporting" + "#" + response.StatusCode.ToString();
 
-                        updatequery = string.Format("update sales_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and invtype = '{2}' and ref ={3}", result, branch, invtype, invno);
+                        updatequery = "update sales_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and invtype = @Invtype and ref = @Invno";
 
-                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Invtype = invtype, Invno = invno });
 
                         return result;
 
@@ -1424,9 +1424,9 @@ namespace RalleNo.ElectronicInvoice
                 {
                     result = "-9991" + "#" + "ZatcaReporting" + "#" + "No Data to Send";
 
-                    updatequery = string.Format("update pos_ei set einv_is_sent = 4 , reason_not_sent = '{0}' where company = '{1}' and contr ={2} and ref ={3}", result, branch, contr, invno);
+                    updatequery = "update pos_ei set einv_is_sent = 4 , reason_not_sent = @Reason where company = @Branch and contr = @Contr and ref = @Invno";
 
-                    InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                    InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Contr = contr, Invno = invno });
 
                     return result;
                 }
@@ -1491,17 +1491,17 @@ namespace RalleNo.ElectronicInvoice
 
                             result = "-9992" + "#" + "ZatcaReporting" + "#" + response.StatusCode.ToString() + "#" + ElectronicHelper.GetErrors(res.validationResults.errorMessages, res.validationResults.warningMessages);
 
-                            updatequery = string.Format("update pos_ei set einv_is_sent = 2 , reason_not_sent = '{0}' where company = '{1}' and contr ={2} and ref ={3}", result, branch, contr, invno);
+                            updatequery = "update pos_ei set einv_is_sent = 2 , reason_not_sent = @Reason where company = @Branch and contr = @Contr and ref = @Invno";
 
-                            InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                            InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Contr = contr, Invno = invno });
 
                             return result;
 
                         }
 
-                        updatequery = string.Format("update pos_ei set einv_is_sent = 3 , reason_not_sent = '{0}' where company = '{1}' and contr ={2} and ref ={3}", result, branch, contr, invno);
+                        updatequery = "update pos_ei set einv_is_sent = 3 , reason_not_sent = @Reason where company = @Branch and contr = @Contr and ref = @Invno";
 
-                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Contr = contr, Invno = invno });
 
                         return result;
                     }
@@ -1512,9 +1512,9 @@ namespace RalleNo.ElectronicInvoice
 
                             result = "-9994" + "#" + "ZatcaReporting" + "#" + ElectronicHelper.GetErrors(res.validationResults.errorMessages, res.validationResults.warningMessages);
 
-                            updatequery = string.Format("update pos_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and contr ={2} and ref ={3}", result, branch, contr, invno);
+                            updatequery = "update pos_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and contr = @Contr and ref = @Invno";
 
-                            InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                            InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Contr = contr, Invno = invno });
 
                             return result;
 
@@ -1524,9 +1524,9 @@ namespace RalleNo.ElectronicInvoice
 
                             result = "-9995" + "#" + "ZatcaReporting" + "#" + "Invoice Not REPORTED";
 
-                            updatequery = string.Format("update pos_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and contr ={2} and ref ={3}", result, branch, contr, invno);
+                            updatequery = "update pos_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and contr = @Contr and ref = @Invno";
 
-                            InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                            InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Contr = contr, Invno = invno });
 
                             return result;
 
@@ -1539,9 +1539,9 @@ namespace RalleNo.ElectronicInvoice
                     {
                         result = "-9996" + "#" + "ZatcaReporting" + "#" + response.StatusCode.ToString() + "#" + ElectronicHelper.GetErrors(res.validationResults.errorMessages, res.validationResults.warningMessages);
 
-                        updatequery = string.Format("update pos_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and contr ={2} and ref ={3}", result, branch, contr, invno);
+                        updatequery = "update pos_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and contr = @Contr and ref = @Invno";
 
-                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Contr = contr, Invno = invno });
 
                         return result;
 
@@ -1550,9 +1550,9 @@ namespace RalleNo.ElectronicInvoice
                     {
                         result = "-9997" + "#" + "ZatcaReporting" + "#" + response.StatusCode.ToString() + "#" + ElectronicHelper.GetErrors(res.validationResults.errorMessages, res.validationResults.warningMessages);
 
-                        updatequery = string.Format("update pos_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and contr ={2} and ref ={3}", result, branch, contr, invno);
+                        updatequery = "update pos_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and contr = @Contr and ref = @Invno";
 
-                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Contr = contr, Invno = invno });
 
                         return result;
 
@@ -1561,9 +1561,9 @@ namespace RalleNo.ElectronicInvoice
                     {
                         result = "-9998" + "#" + "ZatcaReporting" + "#" + response.StatusCode.ToString();
 
-                        updatequery = string.Format("update pos_ei set einv_is_sent = 1 , reason_not_sent = '{0}' where company = '{1}' and contr ={2} and ref ={3}", result, branch, contr, invno);
+                        updatequery = "update pos_ei set einv_is_sent = 1 , reason_not_sent = @Reason where company = @Branch and contr = @Contr and ref = @Invno";
 
-                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery);
+                        InfoHelper.UpdateInvStatusInDatabase(con, updatequery, new { Reason = result, Branch = branch, Contr = contr, Invno = invno });
 
                         return result;
 
@@ -1705,7 +1705,7 @@ namespace RalleNo.ElectronicInvoice
 
         public string LoginTeldedor(string UserCode, string CashierCode, string Password, string system)
         {
-            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/login?UserCode={UserCode}&CashierCode={CashierCode}&Password={Password}&system={system}"));
+            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/login?UserCode={WebUtility.UrlEncode(UserCode)}&CashierCode={WebUtility.UrlEncode(CashierCode)}&Password={WebUtility.UrlEncode(Password)}&system={WebUtility.UrlEncode(system)}"));
             client.Timeout = -1;
             var request = new RestRequest(Method.GET);
             request.AddHeader("Content-Type", "text/xml; charset=utf-8");
@@ -1729,7 +1729,7 @@ namespace RalleNo.ElectronicInvoice
 
         public string CheckBalanceTeldedor(string PortContractCode, string Securitykey, string BranchCode, string CashierCode, string TerminalCode, string PortOperationNumber, string CardID, string Swipe)
         {
-            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/checkbalance?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CashierCode={CashierCode}&TerminalCode={TerminalCode}&PortOperationNumber={PortOperationNumber}&CardID={CardID}&Swipe={Swipe}"));
+            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/checkbalance?PortContractCode={WebUtility.UrlEncode(PortContractCode)}&Securitykey={WebUtility.UrlEncode(Securitykey)}&BranchCode={WebUtility.UrlEncode(BranchCode)}&CashierCode={WebUtility.UrlEncode(CashierCode)}&TerminalCode={WebUtility.UrlEncode(TerminalCode)}&PortOperationNumber={WebUtility.UrlEncode(PortOperationNumber)}&CardID={WebUtility.UrlEncode(CardID)}&Swipe={WebUtility.UrlEncode(Swipe)}"));
             client.Timeout = -1;
             var request = new RestRequest(Method.GET);
             request.AddHeader("Content-Type", "text/xml; charset=utf-8");
@@ -1764,7 +1764,7 @@ namespace RalleNo.ElectronicInvoice
 
         public VerifyPinOrOtpResponse VerifyPinOrOtpTeldedor(string PortContractCode, string Securitykey, string BranchCode, string CardID, string Swipe, string CardPin, string ItemCode, string Otp)
         {
-            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/verifypinorotp?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CardID={CardID}&Swipe={Swipe}&CardPin={CardPin}&ItemCode={ItemCode}&OTP={Otp}"));
+            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/verifypinorotp?PortContractCode={WebUtility.UrlEncode(PortContractCode)}&Securitykey={WebUtility.UrlEncode(Securitykey)}&BranchCode={WebUtility.UrlEncode(BranchCode)}&CardID={WebUtility.UrlEncode(CardID)}&Swipe={WebUtility.UrlEncode(Swipe)}&CardPin={WebUtility.UrlEncode(CardPin)}&ItemCode={WebUtility.UrlEncode(ItemCode)}&OTP={WebUtility.UrlEncode(Otp)}"));
 
             client.Timeout = -1;
             var request = new RestRequest(Method.GET);
@@ -1796,7 +1796,7 @@ namespace RalleNo.ElectronicInvoice
 
         public string SendOtpTeldedor(string PortContractCode, string Securitykey, string BranchCode, string CardID, string Swipe, string ItemCode)
         {
-            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/sendotp?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CardID={CardID}&Swipe={Swipe}&ItemCode={ItemCode}"));
+            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/sendotp?PortContractCode={WebUtility.UrlEncode(PortContractCode)}&Securitykey={WebUtility.UrlEncode(Securitykey)}&BranchCode={WebUtility.UrlEncode(BranchCode)}&CardID={WebUtility.UrlEncode(CardID)}&Swipe={WebUtility.UrlEncode(Swipe)}&ItemCode={WebUtility.UrlEncode(ItemCode)}"));
             client.Timeout = -1;
             var request = new RestRequest(Method.GET);
             request.AddHeader("Content-Type", "text/xml; charset=utf-8");
@@ -1829,7 +1829,7 @@ namespace RalleNo.ElectronicInvoice
         {
             VerifyPinOrOtpResponse verifyResp = new VerifyPinOrOtpResponse();
             verifyResp = VerifyPinOrOtpTeldedor(PortContractCode, Securitykey, BranchCode, CardID, Swipe, CardPin, ItemCode, Otp);
-            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/maketransaction?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CashierCode={CashierCode}&TerminalCode={TerminalCode}&PortOperationNumber={PortOperatringNumber}&CardID={CardID}&Swipe={Swipe}&ItemCode={ItemCode}&InvoiceValue={InvoiceValue}&Token={verifyResp?.Token}"));
+            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/maketransaction?PortContractCode={WebUtility.UrlEncode(PortContractCode)}&Securitykey={WebUtility.UrlEncode(Securitykey)}&BranchCode={WebUtility.UrlEncode(BranchCode)}&CashierCode={WebUtility.UrlEncode(CashierCode)}&TerminalCode={WebUtility.UrlEncode(TerminalCode)}&PortOperationNumber={WebUtility.UrlEncode(PortOperatringNumber)}&CardID={WebUtility.UrlEncode(CardID)}&Swipe={WebUtility.UrlEncode(Swipe)}&ItemCode={WebUtility.UrlEncode(ItemCode)}&InvoiceValue={WebUtility.UrlEncode(InvoiceValue)}&Token={WebUtility.UrlEncode(verifyResp?.Token)}"));
             client.Timeout = -1;
             var request = new RestRequest(Method.GET);
             request.AddHeader("Content-Type", "text/xml; charset=utf-8");
@@ -1860,7 +1860,7 @@ namespace RalleNo.ElectronicInvoice
 
         public string TransactionApproveTeldedor(string PortContractCode, string Securitykey, string BranchCode, string CashierCode, string TerminalCode, string PortOperatringNumber, string PortInvoiceID, string TeldedorTrID, string system)
         {
-            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/transactionapprove?PortContractCode={PortContractCode}&Securitykey={Securitykey}&BranchCode={BranchCode}&CashierCode={CashierCode}&TerminalCode={TerminalCode}&PortOperationNumber={PortOperatringNumber}&PortInvoiceID={PortInvoiceID}&TeldedorTrID={TeldedorTrID}&system={system}"));
+            var client = new RestClient(InfoHelper.Gateway($@"https://gateway.teldedor.sa/api.asmx/transactionapprove?PortContractCode={WebUtility.UrlEncode(PortContractCode)}&Securitykey={WebUtility.UrlEncode(Securitykey)}&BranchCode={WebUtility.UrlEncode(BranchCode)}&CashierCode={WebUtility.UrlEncode(CashierCode)}&TerminalCode={WebUtility.UrlEncode(TerminalCode)}&PortOperationNumber={WebUtility.UrlEncode(PortOperatringNumber)}&PortInvoiceID={WebUtility.UrlEncode(PortInvoiceID)}&TeldedorTrID={WebUtility.UrlEncode(TeldedorTrID)}&system={WebUtility.UrlEncode(system)}"));
             client.Timeout = -1;
             var request = new RestRequest(Method.GET);
             request.AddHeader("Content-Type", "text/xml; charset=utf-8");
@@ -1951,7 +1951,7 @@ namespace RalleNo.ElectronicInvoice
             {
                 if (comp == "1")
                 {
-                    var client = new RestClient(InfoHelper.Gateway($"https://api.oursms.com/api-a/billing/credits?username={username}&token={password}"));
+                    var client = new RestClient(InfoHelper.Gateway($"https://api.oursms.com/api-a/billing/credits?username={WebUtility.UrlEncode(username)}&token={WebUtility.UrlEncode(password)}"));
                     client.Timeout = -1;
                     var request = new RestRequest(Method.GET);
                     IRestResponse response = client.Execute(request);
@@ -2043,7 +2043,7 @@ namespace RalleNo.ElectronicInvoice
                 string Query = "";
                 string taxlog = "";
                 string vrsn = "";
-                string CON = @"Persist Security Info=False; User ID=sa; password=<DB_PASSWORD>; Initial Catalog =sysdb; Data Source =" + servername + " ;Connection Timeout=60;";
+                string CON = new System.Data.SqlClient.SqlConnectionStringBuilder(@"Persist Security Info=False; User ID=sa; password=<DB_PASSWORD>; Connection Timeout=60;") { InitialCatalog = "sysdb", DataSource = servername }.ConnectionString;
                 using (var db = new System.Data.SqlClient.SqlConnection(CON))
                 {
                     object queryParams = null;
@@ -2175,7 +2175,7 @@ namespace RalleNo.ElectronicInvoice
 
                 if (isProduction)
                 {
-                    url = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/simulation/compliance/invoices");
+                    url = InfoHelper.Gateway("https://gw-fatoora.zatca.gov.sa/e-invoicing/core/compliance/invoices");
 
                 }
                 else
@@ -2514,7 +2514,7 @@ namespace RalleNo.ElectronicInvoice
             }
 
             CsrModel csr = new CsrModel();
-            string con = @"Persist Security Info=False; User ID=sa; password=<DB_PASSWORD>; Initial Catalog =sysdb; Data Source =" + servername + " ;Connection Timeout=60;";
+            string con = new System.Data.SqlClient.SqlConnectionStringBuilder(@"Persist Security Info=False; User ID=sa; password=<DB_PASSWORD>; Connection Timeout=60;") { InitialCatalog = "sysdb", DataSource = servername }.ConnectionString;
 
             string fold = System.IO.Directory.GetCurrentDirectory();
             string cert = fold + "\\InfoCSR.csr";
@@ -2701,6 +2701,11 @@ namespace RalleNo.ElectronicInvoice
                     string res = CSIDmethods.ZatcaComplianceInvoice(hashjjjh, ublUuid, ublxmldesqc, response.binarySecurityToken,
                     response.secret, isProduction);
 
+                    if (res != "0")
+                    {
+                        return "-9994#" + res;
+                    }
+
                     File.Delete(xml);
                 }
 
@@ -2788,7 +2793,7 @@ namespace RalleNo.ElectronicInvoice
                 return doc + "&" + doc1 + "&" + doc2 + "&" + doc3 + "&" + doc4;
             }
 
-            string con = @"Persist Security Info=False; User ID=sa; password=<DB_PASSWORD>; Initial Catalog =sysdb; Data Source =" + servername + " ; Connection Timeout=60;";
+            string con = new System.Data.SqlClient.SqlConnectionStringBuilder(@"Persist Security Info=False; User ID=sa; password=<DB_PASSWORD>; Connection Timeout=60;") { InitialCatalog = "sysdb", DataSource = servername }.ConnectionString;
             try
             {
 
@@ -2847,7 +2852,7 @@ namespace RalleNo.ElectronicInvoice
                 }
 
 
-                return "0";
+                return results > 0 ? "0" : "-105#No glcalend row for company " + calcomp;
 
             }
             catch (Exception ex)

@@ -145,7 +145,7 @@ namespace GatewaysStandIn
             lock (gate)
             {
                 if (p.StartsWith("/e-invoicing/simulation/") || p.StartsWith("/e-invoicing/core/"))
-                    return Zatca(q, p.Substring(p.IndexOf('/', 13) + 1), body);
+                    return Zatca(q, a[2], p.Substring(p.IndexOf('/', 13) + 1), body);
                 if (p.StartsWith("/api.asmx/"))
                     return Teldedor(a[2], q.QueryString);
                 if (p == "/api-a/billing/credits")

@@ -1,5 +1,6 @@
 // Stand-in for ZATCA's Fatoora e-invoicing API (/e-invoicing/simulation/... and /e-invoicing/core/...): issues CSIDs from
 // CSRs with its own CA (secp256k1, ECDSA-SHA256, via BouncyCastle) and checks invoices' hash and UUID before clearing or reporting.
+// Each environment (simulation, core) knows only the CSIDs it issued.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,7 +30,7 @@ namespace GatewaysStandIn
     {
         class Csid
         {
-            public string Secret, RequestId;
+            public string Secret, RequestId, Env;
             public bool Production;
             public Pkcs10CertificationRequest Csr;
         }
@@ -48,7 +49,7 @@ namespace GatewaysStandIn
             }
         }
 
-        Reply Zatca(HttpListenerRequest q, string op, string body)
+        Reply Zatca(HttpListenerRequest q, string env, string op, string body)
         {
             JObject j;
             try
@@ -60,15 +61,15 @@ namespace GatewaysStandIn
                 j = new JObject();
             }
             if (op == "compliance")
-                return Compliance(q.Headers["OTP"], (string)j["csr"]);
-            var auth = Authorized(q.Headers["Authorization"]);
+                return Compliance(q.Headers["OTP"], (string)j["csr"], env);
+            var auth = Authorized(q.Headers["Authorization"], env);
             if (op == "production/csids")
             {
                 if (auth == null || auth.Production)
                     return Json(401, new { errors = Err("Authentication", "Invalid-Credentials", "Unauthorized: a compliance CSID's token and secret are needed") });
                 if ((string)j["compliance_request_id"] != auth.RequestId)
                     return Json(400, new { errors = Err("Invalid-Request", "Invalid-Request-ID", "compliance_request_id is not the request of this CSID") });
-                return Json(200, Issue(auth.Csr, true));
+                return Json(200, Issue(auth.Csr, true, env));
             }
             bool clearance = op == "invoices/clearance/single";
             bool compliance = op == "compliance/invoices";
@@ -129,7 +130,7 @@ namespace GatewaysStandIn
             return Json(ok ? 200 : 400, res);
         }
 
-        Reply Compliance(string otp, string csrB64)
+        Reply Compliance(string otp, string csrB64, string env)
         {
             if (string.IsNullOrEmpty(otp) || !zatcaOtps.Contains(otp))
                 return Json(400, new { errors = Err("Invalid-OTP", "Invalid-OTP", "The OTP is not valid") });
@@ -145,11 +146,11 @@ namespace GatewaysStandIn
             {
                 return Json(400, new { errors = Err("Invalid-CSR", "Invalid-CSR", "The CSR is not valid: " + ex.Message) });
             }
-            return Json(200, Issue(csr, false));
+            return Json(200, Issue(csr, false, env));
         }
 
         // A certificate for the CSR's subject, key and extensions, signed by the stand-in CA, recorded as a CSID.
-        object Issue(Pkcs10CertificationRequest csr, bool production)
+        object Issue(Pkcs10CertificationRequest csr, bool production, string env)
         {
             if (ca == null)
             {
@@ -178,7 +179,7 @@ namespace GatewaysStandIn
             var token = Convert.ToBase64String(Encoding.ASCII.GetBytes(Convert.ToBase64String(cert.GetEncoded())));
             var id = Next() + DateTime.UtcNow.ToString("HHmmss");
             var secret = Random(32);
-            csids[token] = new Csid { Secret = secret, RequestId = id, Production = production, Csr = csr };
+            csids[token] = new Csid { Secret = secret, RequestId = id, Production = production, Csr = csr, Env = env };
             return new
             {
                 requestID = id,
@@ -188,7 +189,7 @@ namespace GatewaysStandIn
             };
         }
 
-        Csid Authorized(string header)
+        Csid Authorized(string header, string env)
         {
             if (header == null || !header.StartsWith("Basic "))
                 return null;
@@ -202,7 +203,7 @@ namespace GatewaysStandIn
                 return null;
             }
             var i = pair.LastIndexOf(':');
-            if (i < 0 || !csids.TryGetValue(pair.Substring(0, i), out var c) || c.Secret != pair.Substring(i + 1))
+            if (i < 0 || !csids.TryGetValue(pair.Substring(0, i), out var c) || c.Secret != pair.Substring(i + 1) || c.Env != env)
                 return null;
             return c;
         }

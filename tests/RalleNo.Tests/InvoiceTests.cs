@@ -53,19 +53,19 @@ namespace RalleNo.Tests
             return invoice.CreateTaxInvoiceUBLPos(Server, "posdb", "B1", 1, 1, Pih, "8", "12211", "Riyadh", "Al Olaya", "King Fahd Road", "1234", "300000000000003", "Ralle Trading", key, certificate);
         }
 
-        private dynamic Stored(int invno, string invtype = "1")
+        private dynamic Stored(int invno, string invtype = "1", string branch = "B1")
         {
             using (var db = new SqlConnection(standIns.Connection("dbc01y24")))
             {
-                return db.QuerySingle("select ubl, QRvalue, CurrentInvoiceHash, InvoiceCounterValue, previousInvoiceHash, einv_is_sent, reason_not_sent from sales_ei where company = 'B1' and invtype = @invtype and ref = @invno", new { invtype, invno });
+                return db.QuerySingle("select ubl, QRvalue, CurrentInvoiceHash, InvoiceCounterValue, previousInvoiceHash, einv_is_sent, reason_not_sent from sales_ei where company = @branch and invtype = @invtype and ref = @invno", new { branch, invtype, invno });
             }
         }
 
-        private dynamic StoredPos()
+        private dynamic StoredPos(int reff = 1)
         {
             using (var db = new SqlConnection(standIns.Connection("posdb")))
             {
-                return db.QuerySingle("select ubl, QRvalue, CurrentInvoiceHash, einv_is_sent, reason_not_sent from pos_ei where company = 'B1' and contr = 1 and ref = 1");
+                return db.QuerySingle("select ubl, QRvalue, CurrentInvoiceHash, einv_is_sent, reason_not_sent from pos_ei where company = 'B1' and contr = 1 and ref = @reff", new { reff });
             }
         }
 
@@ -124,14 +124,25 @@ namespace RalleNo.Tests
             Assert.Equal(5, (int)row.einv_is_sent);
             Assert.Equal("-102# TaxCode Is Null Or Empty", (string)row.reason_not_sent);
             Assert.Equal("-101#No Sales Data", Create(99));
+            // A branch code with a quote is a value of the status update, not a piece of its SQL.
+            Assert.Equal("-101#No Sales Data", invoice.CreateTaxInvoiceUBL(Server, "01", "2024", "O'B", "C1", "1", Pih, "7", 1, 1, key, certificate, token, secret, false));
+            Assert.Equal("-101#No Sales Data", (string)Stored(1, "1", "O'B").reason_not_sent);
+        }
+
+        // A free quantity is discounted once: 1 x (100 - 10%) = 90 and its VAT 13.50.
+        [Fact]
+        public void Ubl_free_quantity_line_carries_the_discounted_amount()
+        {
+            Assert.Equal("0", Create(4));
+            XElement free = Root((string)Stored(4).ubl).Elements(Cac + "InvoiceLine").First(l => l.Element(Cbc + "FreeOfChargeIndicator")?.Value == "true");
+            Assert.Equal("90 13.5", Amount(free, "LineExtensionAmount") + " " + Amount(free.Element(Cac + "TaxTotal"), "TaxAmount"));
         }
 
         [Fact]
         public void ZatcaReporting_reports_the_stored_simplified_invoice()
         {
             Assert.Equal("0", Create(2));
-            // Success answers "" here (ZatcaReportingPos answers "0").
-            Assert.Equal("", invoice.ZatcaReporting(Server, "dbc01y24", "B1", "C1", "1", 2, token, secret, false));
+            Assert.Equal("0", invoice.ZatcaReporting(Server, "dbc01y24", "B1", "C1", "1", 2, token, secret, false));
             Assert.Equal(3, (int)Stored(2).einv_is_sent);
         }
 
@@ -154,6 +165,7 @@ namespace RalleNo.Tests
             Assert.Equal("0", Create(1));
             Assert.Equal("0", invoice.ZatcaClearanceM(Server, "dbc01y24", "B1", "C1", "1", 1, token, secret, false));
             Assert.Equal("-100#No Data to Send", invoice.ZatcaClearanceM(Server, "dbc01y24", "B1", "C1", "1", 99, token, secret, false));
+            Assert.Equal("-100#No Data to Send", invoice.zatca_clearance(Server, "01", "2024", "B1", "C1", "1", Pih, 99));
         }
 
         [Fact]
@@ -187,6 +199,15 @@ namespace RalleNo.Tests
             string refused = invoice.ZatcaReportingPos(Server, "posdb", "B1", 1, 1, token, InfoHelper.CryptZatca("wrong"), false);
             Assert.StartsWith("-9996#ZatcaReporting#Unauthorized#", refused);
             Assert.Equal(refused, (string)StoredPos().reason_not_sent);
+        }
+
+        [Fact]
+        public void CreateTaxInvoiceUBLPos_builds_a_line_without_item_key_or_name()
+        {
+            Assert.Equal("0", invoice.CreateTaxInvoiceUBLPos(Server, "posdb", "B1", 1, 2, Pih, "9", "12211", "Riyadh", "Al Olaya", "King Fahd Road", "1234", "300000000000003", "Ralle Trading", key, certificate));
+            XElement item = Root((string)StoredPos(2).ubl).Element(Cac + "InvoiceLine").Element(Cac + "Item");
+            Assert.Equal("", item.Element(Cbc + "Name").Value);
+            Assert.Null(item.Element(Cac + "SellersItemIdentification"));
         }
 
         // UBLGenerater: S 2 x 100, Z 50, E 30, 10% document discount split per category, a charge of 20 at the standard rate.

@@ -214,6 +214,9 @@ namespace RalleNo.Tests
 
             Assert.Equal("0", invoice.ZatcaComplianceInvoice(signed.hash, InvoiceSimple.TIU, signed.singUbl, csid.binarySecurityToken, csid.secret, false));
             Assert.Equal("0", invoice.ZatcaComplianceInvoice(simplified.hash, InvoiceSimple.SIU, simplified.singUbl, csid.binarySecurityToken, csid.secret, false));
+            // Production: the core environment checks with the compliance CSID that it issued.
+            ComplianceResponse core = invoice.GenerateCSID(InfoHelper.Base64Encode(Pem("key-csr.pem")), Otp, true);
+            Assert.Equal("0", invoice.ZatcaComplianceInvoice(signed.hash, InvoiceSimple.TIU, signed.singUbl, core.binarySecurityToken, core.secret, true));
 
             string changed = signed.singUbl.Replace(">103.50<", ">93.50<");
             string answer = invoice.ZatcaComplianceInvoice(signed.hash, InvoiceSimple.TIU, changed, csid.binarySecurityToken, csid.secret, false);

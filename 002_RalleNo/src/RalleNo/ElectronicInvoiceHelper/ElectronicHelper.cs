@@ -15,7 +15,7 @@ namespace RalleNo.ElectronicInvoiceHelper
 		{
 			try
 			{
-				return "Persist Security Info=False; User ID=sa; password=<password>; Initial Catalog =" + dbname + "; Data Source =" + servername + " ; Connection Timeout=60;";
+				return new SqlConnectionStringBuilder("Persist Security Info=False; User ID=sa; password=<password>; Connection Timeout=60;") { InitialCatalog = dbname, DataSource = servername }.ConnectionString;
 			}
 			catch (Exception e)
 			{
@@ -622,7 +622,7 @@ namespace RalleNo.ElectronicInvoiceHelper
 					ubl_Dt.PriceAmount = itemPrice - itemDiscount;
 					ubl_Dt.PriceAmountSchemeID = "SAR";
 					if(ubl_Dt.FreeOfChargeIndicator)
-					ubl_Dt.LineExtensionAmountFreeQ = GetRoundNumber(GetLineExtensionAmount(ubl_Dt.PriceAmount, ubl_Dt.InvoicedFreeQuantity, itemDiscount));
+					ubl_Dt.LineExtensionAmountFreeQ = GetRoundNumber(GetLineExtensionAmount(itemPrice, ubl_Dt.InvoicedFreeQuantity, itemDiscount));
 					ubl_Dt.LineExtensionAmount = GetLineExtensionAmount(itemPrice, ubl_Dt.InvoicedQuantity, itemDiscount);
 					ubl_Dt.LineExtensionAmountCurrencyID = "SAR";
 					ubl_Dt.TaxCategoryID = GetTaxCategoryID(sales_hd.sales_dt[iii].Taxtype);
@@ -1018,7 +1018,7 @@ namespace RalleNo.ElectronicInvoiceHelper
 		public decimal GetItemPriceWithoutVAT(decimal price, string taxtype, decimal pricevattype)
 		{
 			decimal itemPrice = price;
-			if (taxtype.Equals("1") || string.IsNullOrWhiteSpace(taxtype))
+			if (taxtype == "1" || string.IsNullOrWhiteSpace(taxtype))
 			{
 				if (pricevattype == 2 || pricevattype == 3)
 				{
@@ -1056,11 +1056,11 @@ namespace RalleNo.ElectronicInvoiceHelper
 
 		public string GetTaxCategoryID(string TaxType)
 		{
-			if (TaxType.Equals("1"))
+			if (TaxType == "1")
 				return "S";
-			else if (TaxType.Equals("2"))
+			else if (TaxType == "2")
 				return "Z";
-			else if (TaxType.Equals("3"))
+			else if (TaxType == "3")
 				return "E";
 			else
 				return "S";
@@ -1221,7 +1221,7 @@ namespace RalleNo.ElectronicInvoiceHelper
 			}
 			catch (Exception)
 			{
-				return null;
+				throw;
 			}
 		}
 

@@ -30,13 +30,13 @@ namespace RalleNo.ElectronicInvoiceHelper
 			return gateway.TrimEnd('/') + (path < 0 ? "" : url.Substring(path));
 		}
 
-		public static string UpdateInvStatusInDatabase(string connection, string sql)
+		public static string UpdateInvStatusInDatabase(string connection, string sql, object param)
 		{
 			try
 			{
 				using (IDbConnection db = new SqlConnection(connection))
 				{
-					db.Execute(sql);
+					db.Execute(sql, param);
 				}
 				return "0";
 			}

@@ -25,7 +25,7 @@ namespace RalleNo.Frm
         public frmSecuGenFingerPrint(string servername, string dbname, string slpcompany, int slpcode)
         {
             InitializeComponent();
-            con = "Persist Security Info=False; User ID=sa; password=<DB_PASSWORD>; Initial Catalog =" + dbname + "; Data Source =" + servername + " ;Connection Timeout=60;";
+            con = new System.Data.SqlClient.SqlConnectionStringBuilder("Persist Security Info=False; User ID=sa; password=<DB_PASSWORD>; Connection Timeout=60;") { InitialCatalog = dbname, DataSource = servername }.ConnectionString;
             this.slpcompany = slpcompany;
             this.slpcode = slpcode;
             lblSlp.Text = "Salesperson " + slpcode + " (" + slpcompany + ")";

@@ -74,12 +74,12 @@ namespace RalleNo.UBLModelPos
         public decimal reff { get; set; }
         public string cmbkey
         {
-            get { return Regex.Replace(_cmbkey, @"\p{C}+", string.Empty).Trim(); }
+            get { return Regex.Replace(_cmbkey ?? string.Empty, @"\p{C}+", string.Empty).Trim(); }
             set { _cmbkey = value; }
         }
         public string name
         {
-            get { return Regex.Replace(_name, @"\p{C}+", string.Empty).Trim(); }
+            get { return Regex.Replace(_name ?? string.Empty, @"\p{C}+", string.Empty).Trim(); }
             set { _name = value; }
         }
         public decimal qty { get; set; }

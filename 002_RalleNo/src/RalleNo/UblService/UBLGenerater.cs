@@ -381,7 +381,7 @@ namespace RalleNo.UblService
             catch (Exception Ex)
             {
 
-                return Ex.Message;
+                throw;
             }
         }
 
