@@ -150,7 +150,7 @@ namespace RalleNo.ElectronicInvoice
             var request1 = new RestRequest(Method.POST);
 
             request1.AddHeader("Content-Type", "application/x-www-form-urlencoded");
-            request1.AddParameter("undefined", string.Format("grant_type={0}&scope={1}&client_id={2}&client_secret={3}", grant_type, scope, client_id, client_secret), ParameterType.RequestBody);
+            request1.AddParameter("undefined", string.Format("grant_type={0}&scope={1}&client_id={2}&client_secret={3}", WebUtility.UrlEncode(grant_type), WebUtility.UrlEncode(scope), WebUtility.UrlEncode(client_id), WebUtility.UrlEncode(client_secret)), ParameterType.RequestBody);
 
             IRestResponse response1 = client1.Execute(request1);
 
