@@ -1,5 +1,5 @@
 /* Stand-in for the SecuGen fingerprint reader's native driver (sgfplib), called by SGFingerPrintManager
-   (003_Source) through DllImport("sgfplib"). One reader; the finger on it is the image file named by the
+   (SecuGen.FDxSDKPro.Windows) through DllImport("sgfplib"). One reader; the finger on it is the image file named by the
    environment variable RALLENO_FINGER: a binary PGM (P5, 300 x 400, maxval 255, no comments in the header).
    Unset or unreadable: no finger, GetImage times out. Quality, template and match are computed from the image:
    the template is the ridge orientation of each 20 x 20 block, two templates match when their mean orientation

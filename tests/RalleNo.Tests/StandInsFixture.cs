@@ -9,7 +9,7 @@ using Xunit;
 
 namespace RalleNo.Tests
 {
-    // Starts the SQL Server and gateway stand-ins in-process, loads the schema (002_RalleNo/db) and the test data
+    // Starts the SQL Server and gateway stand-ins in-process, loads the schema (RalleNo/db) and the test data
     // (tests/RalleNo.Tests/data), points RALLENO_GATEWAY at the gateways and works in a fresh folder, as a POS would.
     public sealed class StandInsFixture : IDisposable
     {
@@ -49,7 +49,7 @@ namespace RalleNo.Tests
         // The schema script of the database, then each test data file named after the script (company.sql, company-*.sql).
         private void LoadSchema(string db, string script)
         {
-            Load(db, Path.Combine(Root, "002_RalleNo/db", script + ".sql"));
+            Load(db, Path.Combine(Root, "RalleNo/db", script + ".sql"));
             string folder = Path.Combine(Root, "tests/RalleNo.Tests/data");
             string[] data = Directory.GetFiles(folder, script + "-*.sql");
             Array.Sort(data, StringComparer.Ordinal);

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using System.Security.Permissions;
 
 
-namespace b
+namespace CrtImplementationDetails
 {
     [Serializable]
     internal class OpenMPWithMultipleAppdomainsException : Exception

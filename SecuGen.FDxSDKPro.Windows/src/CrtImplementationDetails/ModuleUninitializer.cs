@@ -6,7 +6,7 @@ using System.Security;
 using System.Threading;
 using Microsoft.VisualC;
 
-namespace b
+namespace CrtImplementationDetails
 {
     internal sealed class ModuleUninitializer : Stack
     {
