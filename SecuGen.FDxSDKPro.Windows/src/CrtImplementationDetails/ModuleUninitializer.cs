@@ -22,19 +22,19 @@ namespace CrtImplementationDetails
         [SecuritySafeCritical]
         internal void AddHandler(EventHandler handler)
         {
-            bool @as = false;
+            bool lockTaken = false;
             RuntimeHelpers.PrepareConstrainedRegions();
 
             try
             {
                 RuntimeHelpers.PrepareConstrainedRegions();
-                Monitor.Enter(@lock, ref @as);
+                Monitor.Enter(@lock, ref lockTaken);
                 RuntimeHelpers.PrepareDelegate(handler);
                 Push(handler);
             }
             finally
             {
-                if (@as)
+                if (lockTaken)
                     Monitor.Exit(@lock);
             }
         }
@@ -63,13 +63,13 @@ namespace CrtImplementationDetails
         [SecurityCritical]
         private void SingletonDomainUnload(Object source, EventArgs arguments)
         {
-            bool @as = false;
+            bool lockTaken = false;
             RuntimeHelpers.PrepareConstrainedRegions();
 
             try
             {
                 RuntimeHelpers.PrepareConstrainedRegions();
-                Monitor.Enter(@lock, ref @as);
+                Monitor.Enter(@lock, ref lockTaken);
                 IEnumerator enumerator = GetEnumerator();
 
                 try
@@ -82,16 +82,16 @@ namespace CrtImplementationDetails
                 }
                 finally
                 {
-                    IDisposable ienumerator = enumerator as IDisposable;
+                    IDisposable disposable = enumerator as IDisposable;
 
-                    if (ienumerator != null)
-                        ((IDisposable)ienumerator).Dispose();
+                    if (disposable != null)
+                        disposable.Dispose();
                 }
 
             }
             finally
             {
-                if (@as)
+                if (lockTaken)
                     Monitor.Exit(@lock);
             }
         }

@@ -14,13 +14,13 @@ namespace std
         public static unsafe void _ExceptionPtrCopy(exception_ptr* dst,
             exception_ptr* src)
         {
-            Module1.__ExceptionPtrCopy((void*)dst, (void*) src);
+            Module1.__ExceptionPtrCopy(dst, src);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public static unsafe void _ExceptionPtrDestroy(exception_ptr* ep)
         {
-            Module1.__ExceptionPtrDestroy((void*)ep);
+            Module1.__ExceptionPtrDestroy(ep);
         }
 
         #endregion

@@ -95,27 +95,19 @@ namespace SpanapiWrapper
         }
         public int TriggerTrxTrack2(string Command, string Track2, string Amount, string SubNumber)
         {
-            IntPtr IntPtrResult;
-            IntPtrResult = api_TriggerTrxTrack2(Command, Track2, Amount, SubNumber);
-            return (int)IntPtrResult;
+            return (int)api_TriggerTrxTrack2(Command, Track2, Amount, SubNumber);
         }
         public int TriggerTrxTrack2WithListener(IntPtr pCallback, string Command, string Track2, string Amount, string SubNumber)
         {
-            IntPtr IntPtrResult;
-            IntPtrResult = api_TriggerTrxWithListener(pCallback, Command, Track2, Amount, SubNumber);
-            return (int)IntPtrResult;
+            return (int)api_TriggerTrxWithListener(pCallback, Command, Track2, Amount, SubNumber);
         }
         public int PerformEcrTrx(string Command, string Track2, string Amount, string SubNumber, ref StringBuilder CardNumber, ref StringBuilder RRN, ref StringBuilder StatusCode, ref StringBuilder HostErrorCode, ref StringBuilder AuthCode, ref StringBuilder CardSchemes, ref StringBuilder DateTime, ref StringBuilder Time, ref StringBuilder AID, ref StringBuilder STAN, ref StringBuilder TermID)
         {
-            IntPtr IntPtrResult;
-            IntPtrResult = api_PerformEcrTrx(Command, Track2, Amount, SubNumber, CardNumber, RRN, StatusCode, HostErrorCode, AuthCode, CardSchemes, DateTime, Time, AID, STAN, TermID);
-            return (int)IntPtrResult;
+            return (int)api_PerformEcrTrx(Command, Track2, Amount, SubNumber, CardNumber, RRN, StatusCode, HostErrorCode, AuthCode, CardSchemes, DateTime, Time, AID, STAN, TermID);
         }
         public int PerformEcrTrx(string argPortOrIpAddress, string Command, string Track2, string Amount, string SubNumber, ref StringBuilder CardNumber, ref StringBuilder RRN, ref StringBuilder StatusCode, ref StringBuilder HostErrorCode, ref StringBuilder AuthCode, ref StringBuilder CardSchemes, ref StringBuilder DateTime, ref StringBuilder Time, ref StringBuilder AID, ref StringBuilder STAN, ref StringBuilder TermID)
         {
-            IntPtr IntPtrResult;
-            IntPtrResult = api_PerformEcrTrxWithCom(argPortOrIpAddress, Command, Track2, Amount, SubNumber, CardNumber, RRN, StatusCode, HostErrorCode, AuthCode, CardSchemes, DateTime, Time, AID, STAN, TermID);
-            return (int)IntPtrResult;
+            return (int)api_PerformEcrTrxWithCom(argPortOrIpAddress, Command, Track2, Amount, SubNumber, CardNumber, RRN, StatusCode, HostErrorCode, AuthCode, CardSchemes, DateTime, Time, AID, STAN, TermID);
         }
         public int PerformMadaEcrTrx(string Command, string Track2, string Amount, string SubNumber, ref StringBuilder XmlResult, ref int XmlResultLen)
         {
@@ -124,7 +116,7 @@ namespace SpanapiWrapper
             try
             {
                 IntResult = (int)api_PerformMadaEcrTrx(Command, Track2, Amount, SubNumber, XmlResult, Intpt_XmlResultLen);
-                if (IntResult != 0)
+                if (IntResult != (int)ReturnCode.API_OK)
                 {
                     return IntResult;
                 }
@@ -148,7 +140,7 @@ namespace SpanapiWrapper
             try
             {
                 IntResult = (int)api_PerformMadaEcrTrxWithCom(PortOrIpAddress, Command, Track2, Amount, SubNumber, XmlResult, Intpt_XmlResultLen);
-                if (IntResult != 0)
+                if (IntResult != (int)ReturnCode.API_OK)
                 {
                     return IntResult;
                 }
@@ -172,7 +164,7 @@ namespace SpanapiWrapper
             try
             {
                 IntResult = (int)api_GetMadaTransactionResultWithCom(PortOrIpAddress, XmlResult, Intpt_XmlResultLen);
-                if (IntResult != 0)
+                if (IntResult != (int)ReturnCode.API_OK)
                 {
                     return IntResult;
                 }
@@ -196,7 +188,7 @@ namespace SpanapiWrapper
             try
             {
                 IntResult = (int)api_GetMadaTransactionResult(XmlResult, Intpt_XmlResultLen);
-                if (IntResult != 0)
+                if (IntResult != (int)ReturnCode.API_OK)
                 {
                     return IntResult;
                 }
@@ -220,7 +212,7 @@ namespace SpanapiWrapper
             try
             {
                 IntResult = (int)api_GetMadaRecon(XmlResult, Intpt_XmlResultLen);
-                if (IntResult != 0)
+                if (IntResult != (int)ReturnCode.API_OK)
                 {
                     return IntResult;
                 }
@@ -244,7 +236,7 @@ namespace SpanapiWrapper
             try
             {
                 IntResult = (int)api_GetMadaReconWithCom(PortOrIpAddress, XmlResult, Intpt_XmlResultLen);
-                if (IntResult != 0)
+                if (IntResult != (int)ReturnCode.API_OK)
                 {
                     return IntResult;
                 }
@@ -284,7 +276,7 @@ namespace SpanapiWrapper
             try
             {
                 IntResult = api_GetVersion(VersionNumber, Intpt_VersionNumberLen);
-                if (IntResult != 0)
+                if (IntResult != (int)ReturnCode.API_OK)
                 {
                     return IntResult;
                 }
