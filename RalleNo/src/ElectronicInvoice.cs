@@ -103,8 +103,7 @@ namespace RalleNo.ElectronicInvoice
                 TlvEncoding.WriteValue(mem, vatTotalBytes, vatTotalBytes.Length);
 
                 byte[] bytes = mem.ToArray();
-                string v = BitConverter.ToString(bytes);
-                return v;
+                return BitConverter.ToString(bytes);
             }
         }
 
@@ -517,11 +516,11 @@ namespace RalleNo.ElectronicInvoice
 
                     resultHash = hashingValidator.GenerateEInvoiceHashing(path);
 
-                    string InvoiceHashxx = "";
+                    string invoiceHash = "";
                     string fatoraException = "";
                     if (resultHash.IsValid)
                     {
-                        InvoiceHashxx = resultHash.ResultedValue;
+                        invoiceHash = resultHash.ResultedValue;
                     }
 
 
@@ -601,7 +600,7 @@ namespace RalleNo.ElectronicInvoice
 
 
                         var bodySimulation = @"{" + "\n" +
-                        String.Format(@"  ""invoiceHash"": ""{0}"",", InvoiceHashxx) + "\n" +
+                        String.Format(@"  ""invoiceHash"": ""{0}"",", invoiceHash) + "\n" +
                         String.Format(@"  ""uuid"": ""{0}"",", ubl.Item1.uuid) + "\n" +
                         String.Format(@"  ""invoice"": ""{0}""", base64Signedinvoice) + "\n" +
                         @"}";
@@ -2187,7 +2186,7 @@ namespace RalleNo.ElectronicInvoice
                 }
 
 
-                var base64Füllubl = Convert.ToBase64String(Encoding.UTF8.GetBytes(ubl));
+                var base64FullUbl = Convert.ToBase64String(Encoding.UTF8.GetBytes(ubl));
 
 
                 var signedInvoiceString = Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + pass));
@@ -2203,13 +2202,13 @@ namespace RalleNo.ElectronicInvoice
                 request.AddHeader("Authorization", "Basic " + signedInvoiceString);
                 request.AddHeader("Content-Type", "application/json");
 
-                var bodyyyyyyy = @"{" + "\n" +
+                var body = @"{" + "\n" +
                 $@"  ""invoiceHash"": ""{invoiceHash}""," + "\n" +
                 $@"  ""uuid"": ""{uuid}""," + "\n" +
-                $@"  ""invoice"": ""{base64Füllubl}"" " + "\n" +
+                $@"  ""invoice"": ""{base64FullUbl}"" " + "\n" +
                 @"}";
 
-                request.AddParameter("application/json", bodyyyyyyy, ParameterType.RequestBody);
+                request.AddParameter("application/json", body, ParameterType.RequestBody);
 
                 IRestResponse res = client.Execute(request);
 
@@ -2267,12 +2266,10 @@ namespace RalleNo.ElectronicInvoice
             try
             {
 
-                string path = filePath;
                 string cert2 = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(cert));
-                string privetkey = privateKey;
 
 
-                using (var file = new StreamWriter(path))
+                using (var file = new StreamWriter(filePath))
                 {
                     file.Write(ublXml);
                 }
@@ -2289,9 +2286,9 @@ namespace RalleNo.ElectronicInvoice
                 Result resultqr = new Result();
                 Result resultSigning = new Result();
 
-                resultSigning = eInvoiceSigningLogic.SignDocument(path, cert2, privetkey);
+                resultSigning = eInvoiceSigningLogic.SignDocument(filePath, cert2, privateKey);
 
-                resulthash = hashingValidator.GenerateEInvoiceHashing(path);
+                resulthash = hashingValidator.GenerateEInvoiceHashing(filePath);
 
                 if (resulthash.IsValid)
                 {
@@ -2321,13 +2318,13 @@ namespace RalleNo.ElectronicInvoice
 
 
 
-                using (var file = new StreamWriter(path))
+                using (var file = new StreamWriter(filePath))
                 {
                     file.Write(signedubl);
                 }
 
 
-                resultqr = _QRValidator.GenerateEInvoiceQRCode(path);
+                resultqr = _QRValidator.GenerateEInvoiceQRCode(filePath);
 
                 if (!resultqr.IsValid)
                 {
@@ -2437,7 +2434,7 @@ namespace RalleNo.ElectronicInvoice
                         return "-205# There is no connected fingerprint device.";
                     }
                     int imageQuality = 0;
-                    bool isTrue = false;
+                    bool templateCreated = false;
                     Stopwatch getImageSW = new Stopwatch();
                     getImageSW.Start();
                     mFPM.SetLedOn(true);
@@ -2455,15 +2452,15 @@ namespace RalleNo.ElectronicInvoice
                                 if (error != (int)SGFPMError.ERROR_NONE) { return "-" + error.ToString() + "_107#"; }
                                 else
                                 {
-                                    isTrue = true;
+                                    templateCreated = true;
                                 }
                             }
                         }
                     }
-                    while (!isTrue && getImageSW.ElapsedMilliseconds <= 5000);
+                    while (!templateCreated && getImageSW.ElapsedMilliseconds <= 5000);
                     mFPM.SetLedOn(false);
                     mFPM.EndGetImage();
-                    if (isTrue == false) { return "-208# Can not create Template or TimeOut"; }
+                    if (templateCreated == false) { return "-208# Can not create Template or TimeOut"; }
                     if (check == "1" || check == "2")
                     {
                         byte[] Mainmat = mainFp.Split(',').Select(byte.Parse).ToArray();
@@ -2491,8 +2488,7 @@ namespace RalleNo.ElectronicInvoice
                         else
                         { return "-333# not match"; }
                     }
-                    string msg = string.Join(",", mainTemp.Select(b => b.ToString()).ToArray());
-                    return msg;
+                    return string.Join(",", mainTemp.Select(b => b.ToString()).ToArray());
                 }
                 else return "-" + error.ToString() + "_101#";
             }
@@ -2615,10 +2611,10 @@ namespace RalleNo.ElectronicInvoice
 
 
 
-                string tcsr2 = File.ReadAllText(cert, Encoding.UTF8);
+                string csrPem = File.ReadAllText(cert, Encoding.UTF8);
                 File.Delete(cert);
 
-                string encodedCSR = InfoHelper.Base64Encode(tcsr2);
+                string encodedCSR = InfoHelper.Base64Encode(csrPem);
 
                 var CSIDmethods = new ElectronicInvoice();
 
@@ -2652,37 +2648,37 @@ namespace RalleNo.ElectronicInvoice
                     }
 
 
-                    string hashjjjh = "";
+                    string invoiceHash = "";
                     string ublUuid = "";
-                    string ublxmldesqc = "";
+                    string ublXml = "";
 
                     switch (i)
                     {
 
                         case 0:
-                            ublxmldesqc = InvoiceSimple.TI;
+                            ublXml = InvoiceSimple.TI;
                             ublUuid = InvoiceSimple.TIU;
                             break;
                         case 1:
-                            ublxmldesqc = InvoiceSimple.TC;
+                            ublXml = InvoiceSimple.TC;
                             ublUuid = InvoiceSimple.TCU;
 
 
                             break;
                         case 2:
-                            ublxmldesqc = InvoiceSimple.TD;
+                            ublXml = InvoiceSimple.TD;
                             ublUuid = InvoiceSimple.TDU;
                             break;
                         case 3:
-                            ublxmldesqc = InvoiceSimple.SI;
+                            ublXml = InvoiceSimple.SI;
                             ublUuid = InvoiceSimple.SIU;
                             break;
                         case 4:
-                            ublxmldesqc = InvoiceSimple.SC;
+                            ublXml = InvoiceSimple.SC;
                             ublUuid = InvoiceSimple.SCU;
                             break;
                         case 5:
-                            ublxmldesqc = InvoiceSimple.SD;
+                            ublXml = InvoiceSimple.SD;
                             ublUuid = InvoiceSimple.SDU;
                             break;
                         default:
@@ -2690,15 +2686,15 @@ namespace RalleNo.ElectronicInvoice
 
                     }
 
-                    ublxmldesqc = ublxmldesqc.Replace("310042652800003", csr.UID);
+                    ublXml = ublXml.Replace("310042652800003", csr.UID);
 
 
-                    var simulatingHash = CSIDmethods.ZatcaDll(xml, ublxmldesqc, response.binarySecurityToken, pvtkey);
+                    var simulatingHash = CSIDmethods.ZatcaDll(xml, ublXml, response.binarySecurityToken, pvtkey);
 
-                    hashjjjh = simulatingHash.hash;
-                    ublxmldesqc = simulatingHash.singUbl;
+                    invoiceHash = simulatingHash.hash;
+                    ublXml = simulatingHash.singUbl;
 
-                    string res = CSIDmethods.ZatcaComplianceInvoice(hashjjjh, ublUuid, ublxmldesqc, response.binarySecurityToken,
+                    string res = CSIDmethods.ZatcaComplianceInvoice(invoiceHash, ublUuid, ublXml, response.binarySecurityToken,
                     response.secret, isProduction);
 
                     if (res != "0")
@@ -2797,7 +2793,7 @@ namespace RalleNo.ElectronicInvoice
             try
             {
 
-                InfoHelper.flg = 0;
+                InfoHelper.openSslRuns = 0;
                 if (File.Exists(key))
                 {
                     File.Delete(key);
@@ -2819,18 +2815,18 @@ namespace RalleNo.ElectronicInvoice
                 }
 
 
-                if (InfoHelper.flg != 2) { return "-103#failed Create PrivateKey Or PublicKey"; }
+                if (InfoHelper.openSslRuns != 2) { return "-103#failed Create PrivateKey Or PublicKey"; }
 
 
                 keysData keysPri = new keysData();
-                var t1x1 = InfoHelper.ReadPrivateAndPublicKeyOneLine(key);
-                keysPri.keyFullData = InfoHelper.CryptZatca(t1x1.keyFullData);
-                keysPri.keyOneLine = InfoHelper.CryptZatca(t1x1.keyOneLine);
+                var pemPri = InfoHelper.ReadPrivateAndPublicKeyOneLine(key);
+                keysPri.keyFullData = InfoHelper.CryptZatca(pemPri.keyFullData);
+                keysPri.keyOneLine = InfoHelper.CryptZatca(pemPri.keyOneLine);
 
                 keysData keysPub = new keysData();
-                var t1x2 = InfoHelper.ReadPrivateAndPublicKeyOneLine(pub);
-                keysPub.keyFullData = InfoHelper.CryptZatca(t1x2.keyFullData);
-                keysPub.keyOneLine = InfoHelper.CryptZatca(t1x2.keyOneLine);
+                var pemPub = InfoHelper.ReadPrivateAndPublicKeyOneLine(pub);
+                keysPub.keyFullData = InfoHelper.CryptZatca(pemPub.keyFullData);
+                keysPub.keyOneLine = InfoHelper.CryptZatca(pemPub.keyOneLine);
 
                 short results = 0;
 

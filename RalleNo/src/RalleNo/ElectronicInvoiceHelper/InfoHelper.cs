@@ -16,7 +16,7 @@ namespace RalleNo.ElectronicInvoiceHelper
 	public static class InfoHelper
 	{
 		// Successful ExecuteOpenSSL runs since the caller last set it to 0.
-		public static int flg;
+		public static int openSslRuns;
 
 		// The one reading of the RALLENO_GATEWAY setting: when set, it replaces the scheme and host of a fixed service address.
 		public static string Gateway(string url)
@@ -195,7 +195,7 @@ namespace RalleNo.ElectronicInvoiceHelper
 			}
 		}
 
-		// Runs openssl.exe of the current folder; "ok" (and flg counts it) when it exits with 0 and keyFile stands, else the error.
+		// Runs openssl.exe of the current folder; "ok" (and openSslRuns counts it) when it exits with 0 and keyFile stands, else the error.
 		public static string ExecuteOpenSSL(string arguments, string keyFile)
 		{
 			try
@@ -228,7 +228,7 @@ namespace RalleNo.ElectronicInvoiceHelper
 					{
 						return keyFile + " not found";
 					}
-					flg++;
+					openSslRuns++;
 					return "ok";
 				}
 			}
