@@ -1,4 +1,4 @@
-// Stand-in for the UblSharp library's UBL 2.1 aggregate components (cac), written from RalleNo's UBLGenerater calls:
+// Stand-in for the UblSharp library's UBL 2.1 aggregate components (cac), written from RalleNo's UBLGenerator calls:
 // only the members it uses, in the UBL 2.1 schema's element order; a member is created on first read and one never
 // touched writes nothing.
 using System.Collections.Generic;

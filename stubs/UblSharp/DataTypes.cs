@@ -1,5 +1,5 @@
 // Stand-in for the UblSharp library's UBL 2.1 data types (CoreComponentTypes, UnqualifiedDataTypes), written from
-// RalleNo's UBLGenerater calls: a value with the attributes it sets, the conversions it uses, XmlSerializer text.
+// RalleNo's UBLGenerator calls: a value with the attributes it sets, the conversions it uses, XmlSerializer text.
 using System;
 using System.Globalization;
 using System.Xml.Serialization;

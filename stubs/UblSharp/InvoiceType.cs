@@ -1,5 +1,5 @@
 // Stand-in for the UblSharp library's UBL 2.1 Invoice document (root Invoice in the Invoice-2 namespace), written
-// from RalleNo's UBLGenerater calls: only the members it uses, in the UBL 2.1 schema's element order.
+// from RalleNo's UBLGenerator calls: only the members it uses, in the UBL 2.1 schema's element order.
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using UblSharp.UnqualifiedDataTypes;

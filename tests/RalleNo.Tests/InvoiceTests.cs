@@ -210,7 +210,7 @@ namespace RalleNo.Tests
             Assert.Null(item.Element(Cac + "SellersItemIdentification"));
         }
 
-        // UBLGenerater: S 2 x 100, Z 50, E 30, 10% document discount split per category, a charge of 20 at the standard rate.
+        // UBLGenerator: S 2 x 100, Z 50, E 30, 10% document discount split per category, a charge of 20 at the standard rate.
         [Fact]
         public void Ubl_carries_each_tax_category_its_share_of_the_discount_and_the_charge()
         {

@@ -480,10 +480,8 @@ namespace RalleNo.ElectronicInvoiceHelper
                                 where s1.company = @branch and s1.contr = @contr and s1.ref = @reff";
 					#endregion
 					
-					string query = "";
-					query = newqry;
 					Dictionary<object, Pos_hd> dict = new Dictionary<object, Pos_hd>();
-					var list = conTkn.Query<Pos_hd, Pos_dt, Pos_ei, Pos_hd>(query, (headerData, DetailsData, eiData) =>
+					var list = conTkn.Query<Pos_hd, Pos_dt, Pos_ei, Pos_hd>(newqry, (headerData, DetailsData, eiData) =>
 					{
 						Pos_hd posHd = new Pos_hd();
 						if (!dict.TryGetValue(headerData.reff, out posHd))
@@ -520,11 +518,8 @@ namespace RalleNo.ElectronicInvoiceHelper
                                 where s1.company = @branch and s1.contr = @contr and s1.ref = @reff";
 					#endregion
 					
-					string query = "";
-					
-					query = oldQry;
 					Dictionary<object, Pos_hd> dict = new Dictionary<object, Pos_hd>();
-					var list = conTkn.Query<Pos_hd, Pos_dt, Pos_ei, Pos_hd>(query, (headerData, DetailsData, eiData) =>
+					var list = conTkn.Query<Pos_hd, Pos_dt, Pos_ei, Pos_hd>(oldQry, (headerData, DetailsData, eiData) =>
 					{
 						Pos_hd posHd = new Pos_hd();
 						if (!dict.TryGetValue(headerData.reff, out posHd))
@@ -603,8 +598,8 @@ namespace RalleNo.ElectronicInvoiceHelper
 					ubl_Dt.InvoicedQuantity = (decimal)sales_hd.sales_dt[iii].qty;
 					ubl_Dt.BaseQuantity = 1;
 					ubl_Dt.InvoicedQuantityUnitCode = sales_hd.sales_dt[iii].standard_unit_code;
-					decimal itemPrice = GetItemPriceWithoutVAT((decimal)sales_hd.sales_dt[iii].price, sales_hd.sales_dt[iii].Taxtype, (decimal)sales_hd.PriceVatType);
-					decimal itemDiscount = GetDiscountAmount((decimal)sales_hd.sales_dt[iii].price, (decimal)sales_hd.sales_dt[iii].discpc, sales_hd.No_round_nm);
+					decimal itemPrice = GetItemPriceWithoutVAT((decimal)sales_hd.sales_dt[iii].price, sales_hd.sales_dt[iii].Taxtype, sales_hd.PriceVatType);
+					decimal itemDiscount = GetDiscountAmount((decimal)sales_hd.sales_dt[iii].price, sales_hd.sales_dt[iii].discpc, sales_hd.No_round_nm);
 					if ((sales_hd.PriceVatType == 2 || sales_hd.PriceVatType == 3) && sales_hd.sales_dt[iii].Taxtype == "1")
 					{
 						itemDiscount = itemDiscount / 1.15M;
@@ -631,7 +626,7 @@ namespace RalleNo.ElectronicInvoiceHelper
 					ubl_Dt.ClassifiedTaxCategoryPercent = ubl_Dt.TaxCategoryID.Equals("S") ? (decimal)sales_hd.glcalend.vat_percent : 0;
 					var taxSubTotal = ubl_Dt.FreeOfChargeIndicator ? GetTaxSubtotalTaxableAmount(ubl_Dt.LineExtensionAmountFreeQ, 0) : 0;
 					ubl_Dt.TaxSubtotalTaxableAmount = GetRoundNumber(taxSubTotal + ubl_Dt.LineExtensionAmount);
-					ubl_Dt.DiscountPrsntDiscountTotal = (decimal)sales_hd.invdspc;
+					ubl_Dt.DiscountPrsntDiscountTotal = sales_hd.invdspc;
 					ubl_Dt.TaxSubtotalTaxableAmountCurrencyID = "SAR";
 					ubl_Dt.TaxTotalTaxAmount = GetRoundNumber(GetTotalTaxAmount(ubl_Dt.LineExtensionAmount, ubl_Dt.TaxCategoryID, ubl_Dt.TaxCategoryPercent));
                     ubl_Dt.TaxTotalTaxAmountFreeQuant = GetRoundNumber(GetTotalTaxAmount(ubl_Dt.LineExtensionAmountFreeQ, ubl_Dt.TaxCategoryID, ubl_Dt.TaxCategoryPercent));
@@ -722,9 +717,9 @@ namespace RalleNo.ElectronicInvoiceHelper
 				ubl_Hd.InstructionNote = sales_hd.sales_ei.DebitCreditReason;
 
 
-				decimal documentAllowanceS = GetDiscountAmount(ubl_Hd.ubl_Dts.Where(x => x.TaxCategoryID.Equals("S")).Sum(x => x.LineExtensionAmount), (decimal)sales_hd.invdspc, sales_hd.No_round_nm,true);
-				decimal documentAllowanceZ = GetDiscountAmount(ubl_Hd.ubl_Dts.Where(x => x.TaxCategoryID.Equals("Z")).Sum(x => x.LineExtensionAmount), (decimal)sales_hd.invdspc, sales_hd.No_round_nm,true);
-				decimal documentAllowanceE = GetDiscountAmount(ubl_Hd.ubl_Dts.Where(x => x.TaxCategoryID.Equals("E")).Sum(x => x.LineExtensionAmount), (decimal)sales_hd.invdspc, sales_hd.No_round_nm,true);
+				decimal documentAllowanceS = GetDiscountAmount(ubl_Hd.ubl_Dts.Where(x => x.TaxCategoryID.Equals("S")).Sum(x => x.LineExtensionAmount), sales_hd.invdspc, sales_hd.No_round_nm,true);
+				decimal documentAllowanceZ = GetDiscountAmount(ubl_Hd.ubl_Dts.Where(x => x.TaxCategoryID.Equals("Z")).Sum(x => x.LineExtensionAmount), sales_hd.invdspc, sales_hd.No_round_nm,true);
+				decimal documentAllowanceE = GetDiscountAmount(ubl_Hd.ubl_Dts.Where(x => x.TaxCategoryID.Equals("E")).Sum(x => x.LineExtensionAmount), sales_hd.invdspc, sales_hd.No_round_nm,true);
 
 				List<UBLModel.Ubl_Discount> listHeaderDiscount = new List<UBLModel.Ubl_Discount>();
 				if (GetRoundNumber(documentAllowanceS) > 0m)
@@ -873,7 +868,7 @@ namespace RalleNo.ElectronicInvoiceHelper
 					ubl_Dt.ClassifiedTaxCategoryID = GetTaxCategoryID(pos_Hd.pos_details[iii].taxtype);
 					ubl_Dt.ClassifiedTaxCategoryPercent = ubl_Dt.TaxCategoryID.Equals("S") ? pos_Hd.vat_percent : 0;
 					ubl_Dt.TaxSubtotalTaxableAmount = ubl_Dt.LineExtensionAmount;
-					ubl_Dt.DiscountPrsntDiscountTotal = (decimal)pos_Hd.invdspc;
+					ubl_Dt.DiscountPrsntDiscountTotal = pos_Hd.invdspc;
 					ubl_Dt.TaxSubtotalTaxableAmountCurrencyID = "SAR";
 					ubl_Dt.TaxTotalTaxAmount = GetRoundNumber(GetTotalTaxAmount(ubl_Dt.LineExtensionAmount, ubl_Dt.TaxCategoryID, ubl_Dt.TaxCategoryPercent));
 					ubl_Dt.TaxTotalTaxAmountCurrencyID = "SAR";
@@ -924,9 +919,9 @@ namespace RalleNo.ElectronicInvoiceHelper
 				ubl_Hd.InstructionNote = pos_Hd.pos_ei.DebitCreditReason;
 
 
-				decimal documentAllowanceS = GetDiscountAmount(ubl_Hd.ubl_Dts.Where(x => x.TaxCategoryID.Equals("S")).Sum(x => x.LineExtensionAmount), (decimal)pos_Hd.invdspc, pos_Hd.No_round_nm,true);
-				decimal documentAllowanceZ = GetDiscountAmount(ubl_Hd.ubl_Dts.Where(x => x.TaxCategoryID.Equals("Z")).Sum(x => x.LineExtensionAmount), (decimal)pos_Hd.invdspc, pos_Hd.No_round_nm,true);
-				decimal documentAllowanceE = GetDiscountAmount(ubl_Hd.ubl_Dts.Where(x => x.TaxCategoryID.Equals("E")).Sum(x => x.LineExtensionAmount), (decimal)pos_Hd.invdspc, pos_Hd.No_round_nm,true);
+				decimal documentAllowanceS = GetDiscountAmount(ubl_Hd.ubl_Dts.Where(x => x.TaxCategoryID.Equals("S")).Sum(x => x.LineExtensionAmount), pos_Hd.invdspc, pos_Hd.No_round_nm,true);
+				decimal documentAllowanceZ = GetDiscountAmount(ubl_Hd.ubl_Dts.Where(x => x.TaxCategoryID.Equals("Z")).Sum(x => x.LineExtensionAmount), pos_Hd.invdspc, pos_Hd.No_round_nm,true);
+				decimal documentAllowanceE = GetDiscountAmount(ubl_Hd.ubl_Dts.Where(x => x.TaxCategoryID.Equals("E")).Sum(x => x.LineExtensionAmount), pos_Hd.invdspc, pos_Hd.No_round_nm,true);
 
 				List<UBLModel.Ubl_Discount> listHeaderDiscount = new List<UBLModel.Ubl_Discount>();
 				if (GetRoundNumber(documentAllowanceS) > 0m)
@@ -1066,11 +1061,11 @@ namespace RalleNo.ElectronicInvoiceHelper
 				return "S";
 		}
 
-		public decimal GetTotalTaxAmount(decimal TaxSubtotalTaxAmount, string TaxCategoryID, decimal TaxCategoryPercent)
+		public decimal GetTotalTaxAmount(decimal TaxableAmount, string TaxCategoryID, decimal TaxCategoryPercent)
 		{
 			if (TaxCategoryID.Equals("S"))
 			{
-				return TaxSubtotalTaxAmount * (TaxCategoryPercent / 100);
+				return TaxableAmount * (TaxCategoryPercent / 100);
 			}
 			else
 			{
@@ -1106,8 +1101,8 @@ namespace RalleNo.ElectronicInvoiceHelper
 				string taxCategoryIDE = "";
 				decimal taxCategoryPercentE = 0M;
 				string taxCategoryTaxSchemeE = "";
-				List<string> taxExercion = new List<string>();
-				List<string> taxExerciondCode = new List<string>();
+				List<string> taxExemptionReason = new List<string>();
+				List<string> taxExemptionReasonCode = new List<string>();
 				exempt = false;
 
 				decimal taxTotalTaxAmountZ = 0M;
@@ -1119,8 +1114,8 @@ namespace RalleNo.ElectronicInvoiceHelper
 				string taxCategoryIDZ = "";
 				decimal taxCategoryPercentZ = 0M;
 				string taxCategoryTaxSchemeZ = "";
-				List<string> taxExercionZ = new List<string>();
-				List<string> taxExerciondCodeZ = new List<string>();
+				List<string> taxExemptionReasonZ = new List<string>();
+				List<string> taxExemptionReasonCodeZ = new List<string>();
 				zero = false;
 
 				for (int ii = 0; ii < header.ubl_Dts.Count; ii++)
@@ -1146,8 +1141,8 @@ namespace RalleNo.ElectronicInvoiceHelper
 						taxCategoryIDE = header.ubl_Dts[ii].TaxCategoryID;
 						taxCategoryPercentE = header.ubl_Dts[ii].TaxCategoryPercent;
 						taxCategoryTaxSchemeE = header.ubl_Dts[ii].TaxCategoryTaxScheme;
-						taxExercion.Add(header.ubl_Dts[ii].TaxExemptionReason);
-						taxExerciondCode.Add(header.ubl_Dts[ii].TaxExemptionReasonCode);
+						taxExemptionReason.Add(header.ubl_Dts[ii].TaxExemptionReason);
+						taxExemptionReasonCode.Add(header.ubl_Dts[ii].TaxExemptionReasonCode);
 						exempt = true;
 					}
 
@@ -1162,13 +1157,13 @@ namespace RalleNo.ElectronicInvoiceHelper
 						taxCategoryTaxSchemeZ = header.ubl_Dts[ii].TaxCategoryTaxScheme;
 						if (header.InvoiceTypeCodeName.EndsWith("100"))
 						{
-							taxExercionZ.Add(header.TaxExemptionReason);
-							taxExerciondCodeZ.Add(header.TaxExemptionReasonCode);
+							taxExemptionReasonZ.Add(header.TaxExemptionReason);
+							taxExemptionReasonCodeZ.Add(header.TaxExemptionReasonCode);
 						}
 						else
 						{
-							taxExercionZ.Add(header.ubl_Dts[ii].TaxExemptionReason);
-							taxExerciondCodeZ.Add(header.ubl_Dts[ii].TaxExemptionReasonCode);
+							taxExemptionReasonZ.Add(header.ubl_Dts[ii].TaxExemptionReason);
+							taxExemptionReasonCodeZ.Add(header.ubl_Dts[ii].TaxExemptionReasonCode);
 						}
 						zero = true;
 					}
@@ -1200,7 +1195,7 @@ namespace RalleNo.ElectronicInvoiceHelper
 				}
 				if (exempt)
 				{
-					list.Add(new UBLModel.Ubl_Tax(GetRoundNumber(taxTotalTaxAmountE), taxTotalTaxAmountCurrencyIDE, GetRoundNumber(taxSubtotalTaxableAmountE), taxSubtotalTaxableAmountCurrencyIDE, GetRoundNumber(taxSubtotalTaxAmountE), taxSubtotalTaxAmountCurrencyIDE, taxCategoryIDE, taxCategoryPercentE, taxExerciondCode, taxExercion, taxCategoryTaxSchemeE));
+					list.Add(new UBLModel.Ubl_Tax(GetRoundNumber(taxTotalTaxAmountE), taxTotalTaxAmountCurrencyIDE, GetRoundNumber(taxSubtotalTaxableAmountE), taxSubtotalTaxableAmountCurrencyIDE, GetRoundNumber(taxSubtotalTaxAmountE), taxSubtotalTaxAmountCurrencyIDE, taxCategoryIDE, taxCategoryPercentE, taxExemptionReasonCode, taxExemptionReason, taxCategoryTaxSchemeE));
 				}
 				if (zero || (header.DeliveryVAT == 0M ? header.DeliveryAmount : 0M) > 0M)
 				{
@@ -1212,10 +1207,10 @@ namespace RalleNo.ElectronicInvoiceHelper
 						taxCategoryIDZ = "Z";
 						taxCategoryPercentZ = 0M;
 						taxCategoryTaxSchemeZ = "VAT";
-						taxExercionZ.Add("The international transport of Goods");
-						taxExerciondCodeZ.Add("VATEX-SA-34-1");
+						taxExemptionReasonZ.Add("The international transport of Goods");
+						taxExemptionReasonCodeZ.Add("VATEX-SA-34-1");
 					}
-					list.Add(new UBLModel.Ubl_Tax(GetRoundNumber(taxTotalTaxAmountZ), taxTotalTaxAmountCurrencyIDZ, GetRoundNumber(taxSubtotalTaxableAmountZ), taxSubtotalTaxableAmountCurrencyIDZ, GetRoundNumber(taxSubtotalTaxAmountZ), taxSubtotalTaxAmountCurrencyIDZ, taxCategoryIDZ, taxCategoryPercentZ, taxExerciondCodeZ, taxExercionZ, taxCategoryTaxSchemeZ));
+					list.Add(new UBLModel.Ubl_Tax(GetRoundNumber(taxTotalTaxAmountZ), taxTotalTaxAmountCurrencyIDZ, GetRoundNumber(taxSubtotalTaxableAmountZ), taxSubtotalTaxableAmountCurrencyIDZ, GetRoundNumber(taxSubtotalTaxAmountZ), taxSubtotalTaxAmountCurrencyIDZ, taxCategoryIDZ, taxCategoryPercentZ, taxExemptionReasonCodeZ, taxExemptionReasonZ, taxCategoryTaxSchemeZ));
 				}
 				return list;
 			}
@@ -1247,8 +1242,7 @@ namespace RalleNo.ElectronicInvoiceHelper
                 using (IDbConnection conTkn = new SqlConnection(sysdbCon))
                 {
                     var strCert = conTkn.Query<string>(@"select zatcacert from glcalend with(nolock) where calcomp=@companyid and yrcode =@yrcode", new { companyid, yrcode }, null, true, null, null).FirstOrDefault();
-                    var result = InfoHelper.DecryptZatca(strCert);
-                    return result;
+                    return InfoHelper.DecryptZatca(strCert);
                 }
             }
             catch (Exception e)
@@ -1262,9 +1256,8 @@ namespace RalleNo.ElectronicInvoiceHelper
             {
                 using (IDbConnection conTkn = new SqlConnection(sysdbCon))
                 {
-                    var strCert = conTkn.Query<string>(@"select privatekey from glcalend with(nolock) where calcomp=@companyid and yrcode =@yrcode", new { companyid, yrcode }, null, true, null, null).FirstOrDefault();
-                    var result = InfoHelper.DecryptZatca(strCert);
-                    return result;
+                    var strKey = conTkn.Query<string>(@"select privatekey from glcalend with(nolock) where calcomp=@companyid and yrcode =@yrcode", new { companyid, yrcode }, null, true, null, null).FirstOrDefault();
+                    return InfoHelper.DecryptZatca(strKey);
                 }
             }
             catch (Exception e)

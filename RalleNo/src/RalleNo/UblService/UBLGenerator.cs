@@ -578,13 +578,13 @@ namespace RalleNo.UblService
 
                 invoice.TaxTotal = taxTolalTuple.Item1;
 
-                Tuple<MonetaryTotalType, string> CUL = GetLegalMonetaryTotal(header);
-                if (CUL.Item2 != "0")
+                Tuple<MonetaryTotalType, string> legalMonetaryTotalTuple = GetLegalMonetaryTotal(header);
+                if (legalMonetaryTotalTuple.Item2 != "0")
                 {
-                    return Tuple.Create(new InvoiceType(), CUL.Item2);
+                    return Tuple.Create(new InvoiceType(), legalMonetaryTotalTuple.Item2);
                 }
 
-                invoice.LegalMonetaryTotal = CUL.Item1;
+                invoice.LegalMonetaryTotal = legalMonetaryTotalTuple.Item1;
 
                 invoice.InvoiceLine = InvoiceLines;
                 return Tuple.Create(invoice, "0");
@@ -787,13 +787,13 @@ namespace RalleNo.UblService
 
                 invoice.TaxTotal = taxTolalTuple.Item1;
 
-                Tuple<MonetaryTotalType, string> CUL = GetLegalMonetaryTotal(header);
-                if (CUL.Item2 != "0")
+                Tuple<MonetaryTotalType, string> legalMonetaryTotalTuple = GetLegalMonetaryTotal(header);
+                if (legalMonetaryTotalTuple.Item2 != "0")
                 {
-                    return Tuple.Create(new InvoiceType(), CUL.Item2);
+                    return Tuple.Create(new InvoiceType(), legalMonetaryTotalTuple.Item2);
                 }
 
-                invoice.LegalMonetaryTotal = CUL.Item1;
+                invoice.LegalMonetaryTotal = legalMonetaryTotalTuple.Item1;
 
                 invoice.InvoiceLine = InvoiceLines;
                 return Tuple.Create(invoice, "0");
